@@ -697,7 +697,7 @@ namespace SyriVex
                     
                         try
                         {
-                            ExchangeVersion useExchVersion = _ExchVers;
+                            ExchangeVersion useExchVersion = (ExchangeVersion)_ExchVers;
                             string overrideExchVersion = System.Configuration.ConfigurationSettings.AppSettings["AEEC_ExchangeVersion"];
                             if (!string.IsNullOrEmpty(overrideExchVersion))
                             {
@@ -748,7 +748,7 @@ namespace SyriVex
                         //****************
                         // EWS
                         //****************
-                        ExchangeVersion useExchVersion = _ExchVers;
+                        ExchangeVersion useExchVersion = (ExchangeVersion)_ExchVers;
                         string overrideExchVersion = System.Configuration.ConfigurationSettings.AppSettings["AEEC_ExchangeVersion"];
                         if (!string.IsNullOrEmpty(overrideExchVersion))
                         {

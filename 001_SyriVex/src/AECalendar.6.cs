@@ -481,7 +481,7 @@ namespace SyriVex
                                     }
                                     break;
 
-                                case LegacyFreeBusyStatus.OutOfOffice:
+                                case LegacyFreeBusyStatus.OOF:
                                     if (trace)
                                         DebugLog = DebugLog + "<li>" + Context + ": Free Busy Status=Out of Office";
                                     appointment.Attributes.Add("Free Busy Status", "Out of Office");

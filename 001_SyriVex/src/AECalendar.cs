@@ -463,7 +463,7 @@ namespace SyriVex
         /// <summary>
         /// Replaces the default property editing with a single MyEditor part.
         /// </summary>
-        public override EditorPartCollection CreateEditorParts()
+        public EditorPartCollection CreateEditorParts()
         {
             ArrayList editorParts = new ArrayList();
             MyEditor editor = new MyEditor();
@@ -485,21 +485,21 @@ namespace SyriVex
         {
             // Save the IWebPartField interface reference
             myProvider = provider;
-            dmp += "<li>SetConnectionInterface";
+            DebugLog += "<li>SetConnectionInterface";
             // Requests the provider's value at once; the value arrives through ReceiveField.
             myProvider.GetFieldValue(new FieldCallback(ReceiveField));
         }
 
 		private void ReceiveField(object objField)
 		{
-			dmp += "<li>ReceiveField";
+			DebugLog += "<li>ReceiveField";
 
 			// A null value leaves myField unchanged. A non-string value makes the cast throw
 			// InvalidCastException.
 			if (objField != null)
 			{
 				myField = (string)objField;
-				dmp += "<li>Value=" + myField;
+				DebugLog += "<li>Value=" + myField;
 			}
 		}
 
@@ -513,7 +513,7 @@ namespace SyriVex
 		{
 			if (trace)
 			{
-				dmp += "<li>Export";
+				DebugLog += "<li>Export";
 			}
 			this.ExportClicked = true;
 		}
@@ -619,7 +619,7 @@ namespace SyriVex
 
         private ScriptManager scriptManager;
 
-        private string[] TTT;
+        private string[] ToolTipElements;
         private ExchangeService myService, myService2;
         bool DidUpdate = false, DidDelete = false;
         int SPVersion = 0;
@@ -642,7 +642,7 @@ namespace SyriVex
 		{
 		    // The logged figure is the number of ticks since midnight, where one tick is 100
 		    // nanoseconds.
-		    dmp += "<li>OnInit: Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
+		    DebugLog += "<li>OnInit: Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
 			base.OnInit(e);
 
             // Runs after base.OnInit so that Page.Form is available. Telerik controls need a
@@ -689,7 +689,7 @@ namespace SyriVex
         protected void AppointmentClicked(object sender, SchedulerEventArgs e)
         {
             if (trace == true)
-                dmp += "<li>Called AppointmentClicked, Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
+                DebugLog += "<li>Called AppointmentClicked, Ticks=" + (DateTime.Now.Ticks - DateTime.Now.Date.Ticks);
 
             DidAppointmentClick = true;
         }

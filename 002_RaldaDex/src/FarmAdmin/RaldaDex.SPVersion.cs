@@ -72,12 +72,12 @@ namespace RaldaDex.FarmAdmin
 			}
 			else if (ProductVersionLong == 0)
 			{
-				Usl.WriteWarning("{0}: could not identify version, current version: {1}", ProductVersionLong.ToString());
+				DiagnosticsLogService.WriteWarning("{0}: could not identify version, current version: {1}", ProductVersionLong.ToString());
 				return ProductList;
 			}
 			else
 			{
-				Usl.WriteWarning("{0}: no code defined for this version of sharepoint, current version: {1}", ProductVersionLong.ToString());
+				DiagnosticsLogService.WriteWarning("{0}: no code defined for this version of sharepoint, current version: {1}", ProductVersionLong.ToString());
 				return ProductList;
 			}
 
@@ -85,7 +85,7 @@ namespace RaldaDex.FarmAdmin
 			{
 				// Opened read-only. If the key is missing or unreadable, the outer catch logs it
 				// and the list stays empty.
-				using (RegistryKey SPRegPath = Registry.LocalMachine.OpenSubKey(RegPath, false))
+				using (RegistryKey SPRegPath = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegPath, false))
 				{
 					foreach (string keyname in SPRegPath.GetValueNames())
 					{
@@ -100,26 +100,26 @@ namespace RaldaDex.FarmAdmin
 								// Stores the enum name, so CheckCompatibility matches on names.
 								// Renaming an Editions member breaks detection.
 								ProductList.Add(GetEditionMap()[value].ToString());
-								Usl.WriteInfo("{0}: version identified", GetEditionMap()[value].ToString());
+								DiagnosticsLogService.WriteInfo("{0}: version identified", GetEditionMap()[value].ToString());
 							}
 							else
 							{
 								// Unknown values are still returned raw, so callers see every
 								// registered product, known or not.
 								ProductList.Add(value);
-								Usl.WriteWarning("{0}: version need to be assessed", value);
+								DiagnosticsLogService.WriteWarning("{0}: version need to be assessed", value);
 							}
 						}
 						catch (Exception ex)
 						{
-							Usl.WriteException("{0}: Error when identifying any new version of sharepoint", ex, typeof(SPVersion));
+							DiagnosticsLogService.WriteException("{0}: Error when identifying any new version of sharepoint", ex, typeof(SPVersion));
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				Usl.WriteException("{0}: Error when identifying any new version of sharepoint", ex, typeof(SPVersion));
+				DiagnosticsLogService.WriteException("{0}: Error when identifying any new version of sharepoint", ex, typeof(SPVersion));
 			}
 
 			return ProductList;
@@ -233,7 +233,7 @@ namespace RaldaDex.FarmAdmin
 			// check for versions.
 			if (compatibleVersion == ProductVersionLong)
 			{
-				Usl.WriteInfo("{0}: version compatiblity met" + ProductVersionLong, "2010, 2013 or 2016");
+				DiagnosticsLogService.WriteInfo("{0}: version compatiblity met" + ProductVersionLong, "2010, 2013 or 2016");
 			}
 			else
 			{
@@ -251,7 +251,7 @@ namespace RaldaDex.FarmAdmin
 					case BaseEdition.Foundation:
 						if (CurrentInstaAPIled.Contains(Editions.SharePointFoundation2010.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
@@ -263,7 +263,7 @@ namespace RaldaDex.FarmAdmin
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
@@ -272,7 +272,7 @@ namespace RaldaDex.FarmAdmin
 						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
@@ -288,7 +288,7 @@ namespace RaldaDex.FarmAdmin
 					case BaseEdition.Foundation:
 						if (CurrentInstaAPIled.Contains(Editions.SharePointFoundation2013.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
@@ -299,7 +299,7 @@ namespace RaldaDex.FarmAdmin
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
@@ -307,7 +307,7 @@ namespace RaldaDex.FarmAdmin
 						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
 							CurrentInstaAPIled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
 						{
-							Usl.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
+							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
