@@ -2,6 +2,19 @@
 <%@ Register Assembly="SyriVex" Namespace="SyriVex" TagPrefix="ae" %>
 <!DOCTYPE html>
 <%-- The page SharePoint would show: the calendar web part with its stored properties. --%>
+<script runat="server">
+    // Stands in for SharePoint's tool pane: "?set.Name=value" stores a property of the web part
+    // before it loads, as a save in the tool pane would.
+    protected void Page_Init(object sender, EventArgs e)
+    {
+        foreach (string key in Request.QueryString.AllKeys)
+        {
+            if (key == null || !key.StartsWith("set.")) continue;
+            System.ComponentModel.PropertyDescriptor property = System.ComponentModel.TypeDescriptor.GetProperties(Calendar1)[key.Substring(4)];
+            property.SetValue(Calendar1, property.Converter.ConvertFromInvariantString(Request.QueryString[key]));
+        }
+    }
+</script>
 <html>
 <head runat="server">
   <title>Exchange Calendar</title>

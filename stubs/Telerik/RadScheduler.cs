@@ -354,12 +354,12 @@ namespace Telerik.Web.UI
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToPreviousPeriod, "rsPrevDay", "&lt;");
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToNextPeriod, "rsNextDay", "&gt;");
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToSelectedDate, "rsToday", "Today");
-            writer.Write("<ul class=\"rsHeaderViews\">");
+            writer.Write("<div class=\"rsHeaderViews\">");
             RenderNavigation(writer, SchedulerNavigationCommand.SwitchToDayView, "rsHeaderDay", "Day");
             RenderNavigation(writer, SchedulerNavigationCommand.SwitchToWeekView, "rsHeaderWeek", "Week");
             RenderNavigation(writer, SchedulerNavigationCommand.SwitchToMonthView, "rsHeaderMonth", "Month");
             RenderNavigation(writer, SchedulerNavigationCommand.SwitchToTimelineView, "rsHeaderTimeline", "Timeline");
-            writer.Write("</ul></div>");
+            writer.Write("</div></div>");
         }
 
         private void RenderNavigation(HtmlTextWriter writer, SchedulerNavigationCommand command, string cssClass, string text)
