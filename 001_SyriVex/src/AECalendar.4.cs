@@ -1515,6 +1515,7 @@ namespace SyriVex
                                                                 calExportItem.EndDate = theAppt.End;
                                                                 calExportItem.Title = itemSubject;
                                                                 calExportItem.Location = itemLocation;
+                                                                calExportItem.DisplayFormUrl = attendees[j].SmtpAddress;
                                                                 calExportItems.Add(calExportItem);
                                                             }
                                                         }

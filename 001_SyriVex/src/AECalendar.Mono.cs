@@ -1,6 +1,8 @@
-// For Mono's System.Web: its WebPart.Direction throws when a part renders, and its
+// For Mono's System.Web: its WebPart.Direction throws when a part renders; its
 // Control.FindControl never searches a part's Controls, so no postback would reach the web part's
-// children (export button, scheduler, hidden date field).
+// children (export button, scheduler, hidden date field); and the abort of the export's
+// Response.End does not leave the catch around it in OnPreRender, so the page would render after
+// the CSV.
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -12,6 +14,12 @@ namespace SyriVex
         {
             get { return ContentDirection.NotSet; }
             set { }
+        }
+
+        protected override object SaveViewState()
+        {
+            if (ExportClicked) Context.Response.End();
+            return base.SaveViewState();
         }
 
         protected override Control FindControl(string id, int pathOffset)
