@@ -375,7 +375,8 @@ namespace Telerik.Web.UI
         private void RenderAppointment(HtmlTextWriter writer, Appointment a, string clientScript)
         {
             string id = Convert.ToString(a.ID);
-            string style = (a.BorderColor.IsEmpty ? "" : "border-style:solid;border-color:" + Html(a.BorderColor) + ";") +
+            string style = "position:relative;overflow:hidden;margin:2px 0;height:" + (RowHeight.IsEmpty ? Unit.Pixel(34) : RowHeight) + ";" +
+                (a.BorderColor.IsEmpty ? "" : "border-style:solid;border-color:" + Html(a.BorderColor) + ";") +
                 (a.BorderWidth.IsEmpty ? "" : "border-width:" + a.BorderWidth + ";") +
                 (a.BackColor.IsEmpty ? "" : "background-color:" + Html(a.BackColor) + ";");
             string onclick = clientScript != null ? "RadScheduler_appointmentClick(this, '" + HttpUtility.JavaScriptStringEncode(clientScript) + "')" : PostBack("Click:" + id);
