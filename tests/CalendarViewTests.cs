@@ -22,17 +22,12 @@ namespace Tests
             return Regex.Matches(page, "rsAptContent\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
         }
 
-        private static string Header(string page)
-        {
-            return Regex.Match(page, "<h2>([^<]*)</h2>").Groups[1].Value;
-        }
-
         [Fact]
         public void MailboxDayShowsDetailsStatusAndMailboxColours()
         {
             string page = site.Get("?CalendarDate=2026-12-14");
 
-            Assert.Equal("Monday, December 14, 2026", Header(page));
+            Assert.Equal("Monday, December 14, 2026", ExampleSite.Header(page));
             Assert.Equal(new[] { "8:30 AM 8:45 AM ", "9:00 AM 10:00 AM Project kickoff", "11:00 AM 12:00 PM Sales meeting", "12:00 PM 1:00 PM  (private)", "2:00 PM 3:30 PM Budget review", "4:00 PM 4:30 PM Customer call" }, Subjects(page));
             Assert.Contains("title=\"Room 101\n\nOrganizer:\nJohn Doe\n\nAttendees:\nAnna Smith\nBen White\nCarl Green\n\nBody:\nAgenda: scope and plan\"", page);
             Assert.Contains("<img src='/_layouts/15/images/SyriVex/recurring.gif'>Team standup", page);
@@ -46,7 +41,7 @@ namespace Tests
             Assert.Contains("background-color:#FFE0C0;\" data-id=\"asmith-budget\"", page);
             Assert.Contains("background-color:#C0E0FF'>&nbsp;&nbsp;&nbsp;</td><td>&nbsp;John&nbsp;", page);
 
-            Assert.Equal(DateTime.Today.ToString("MMMM yyyy", new CultureInfo("en-US")), Header(site.Get("")));
+            Assert.Equal(DateTime.Today.ToString("MMMM yyyy", new CultureInfo("en-US")), ExampleSite.Header(site.Get("")));
         }
 
         [Fact]
@@ -111,11 +106,11 @@ namespace Tests
             DateTime monday = today.AddDays(-((7 + (int)today.DayOfWeek - 1) % 7));
             DateTime sunday = today.AddDays(-(int)today.DayOfWeek);
 
-            Assert.Equal(today.ToString("D", us), Header(site.Get("?view=day")));
-            Assert.Equal(monday.ToString("d", us) + " - " + monday.AddDays(4).ToString("d", us), Header(site.Get("?view=week")));
-            Assert.Equal(sunday.ToString("d", us) + " - " + sunday.AddDays(6).ToString("d", us), Header(site.Get("?view=week&firstdayofweek=0&lastdayofweek=6")));
-            Assert.Equal(today.ToString("MMMM yyyy", us), Header(site.Get("?CalendarPeriod=month")));
-            Assert.Equal(today.AddHours(7.5).ToString("g", us) + " - " + today.AddHours(22.5).ToString("g", us), Header(site.Get("?CalendarPeriod=timeline&workdaystart=7.5&workdayend=18")));
+            Assert.Equal(today.ToString("D", us), ExampleSite.Header(site.Get("?view=day")));
+            Assert.Equal(monday.ToString("d", us) + " - " + monday.AddDays(4).ToString("d", us), ExampleSite.Header(site.Get("?view=week")));
+            Assert.Equal(sunday.ToString("d", us) + " - " + sunday.AddDays(6).ToString("d", us), ExampleSite.Header(site.Get("?view=week&firstdayofweek=0&lastdayofweek=6")));
+            Assert.Equal(today.ToString("MMMM yyyy", us), ExampleSite.Header(site.Get("?CalendarPeriod=month")));
+            Assert.Equal(today.AddHours(7.5).ToString("g", us) + " - " + today.AddHours(22.5).ToString("g", us), ExampleSite.Header(site.Get("?CalendarPeriod=timeline&workdaystart=7.5&workdayend=18")));
         }
 
         [Theory]
@@ -143,6 +138,11 @@ namespace Tests
             page = site.Get("");
             Assert.Contains("30 day Evaluation period: 30 days left", page);
             Assert.Contains("Evaluation Version", page);
+            Assert.DoesNotContain("Test Fabrikam Exchange Calendar Web Part", page);
+
+            page = site.Get("?CalendarDate=2026-12-14&set.InstallDate=2026-01-01");
+            Assert.Contains("30 day Evaluation period has expired!", page);
+            Assert.Contains("Test Fabrikam Exchange Calendar Web Part", page);
         }
 
         [Fact]

@@ -56,6 +56,12 @@ namespace Tests
             return Send(path, form);
         }
 
+        /// <summary>The title of the period the scheduler shows.</summary>
+        public static string Header(string page)
+        {
+            return Regex.Match(page, "<h2>([^<]*)</h2>").Groups[1].Value;
+        }
+
         public void Dispose()
         {
             Run("example/stop", "");

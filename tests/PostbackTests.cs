@@ -31,11 +31,6 @@ namespace Tests
             return response.Content.ReadAsStringAsync().Result;
         }
 
-        private static string Header(string page)
-        {
-            return Regex.Match(page, "<h2>([^<]*)</h2>").Groups[1].Value;
-        }
-
         private static string Input(string page, string name)
         {
             string input = Regex.Match(page, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*>").Value;
@@ -46,21 +41,30 @@ namespace Tests
         public void NavigationKeepsTheDateAcrossPostbacks()
         {
             string page = Post("", site.Get(""), Scheduler, "Nav:SwitchToMonthView", Field("Calendar1$ctl01", "12/14/2026"));
-            Assert.Equal("December 2026", Header(page));
+            Assert.Equal("December 2026", ExampleSite.Header(page));
             Assert.Contains("9:00 AM 10:00 AM Project kickoff", page);
 
             page = Post("", page, Scheduler, "Nav:NavigateToNextPeriod");
-            Assert.Equal("January 2027", Header(page));
+            Assert.Equal("January 2027", ExampleSite.Header(page));
             Assert.Contains("10:00 AM 11:00 AM New year planning", page);
             Assert.DoesNotContain("Project kickoff", page);
 
             page = Post("", page, Scheduler, "Nav:SwitchToWeekView");
-            Assert.Equal("1/11/2027 - 1/15/2027", Header(page));
+            Assert.Equal("1/11/2027 - 1/15/2027", ExampleSite.Header(page));
             page = Post("", page, Scheduler, "Nav:SwitchToDayView");
-            Assert.Equal("Thursday, January 14, 2027", Header(page));
+            Assert.Equal("Thursday, January 14, 2027", ExampleSite.Header(page));
             page = Post("", page, Scheduler, "Nav:NavigateToPreviousPeriod");
-            Assert.Equal("Wednesday, January 13, 2027", Header(page));
+            Assert.Equal("Wednesday, January 13, 2027", ExampleSite.Header(page));
             Assert.Equal("1/13/2027", Input(page, "Calendar1$ctl01"));
+        }
+
+        [Fact]
+        public void TimeZoneCorrectionShiftsTheSwitchToTheDayView()
+        {
+            const string path = "?options=timezonecorrection=24";
+            string page = Post(path, site.Get(path), Scheduler, "Nav:SwitchToDayView", Field("Calendar1$ctl01", "12/14/2026"));
+
+            Assert.Equal("Tuesday, December 15, 2026", ExampleSite.Header(page));
         }
 
         [Fact]
@@ -122,7 +126,7 @@ namespace Tests
             Assert.DoesNotContain("Budget review", site.Get("?CalendarDate=2026-12-14&set.CategoryFilter={filter}&filter=Sales"));
             Assert.Contains("11:00 AM 12:00 PM Sales meeting", site.Get("?CalendarDate=2026-12-14&set.CategoryFilter={filter}&filter=Sales"));
             Assert.Contains("3:00 PM 4:00 PM Company meeting", site.Get("?CalendarDate=2026-12-16&mailbox=&set.PublicFolders={filter}&filter=Company/Events"));
-            Assert.Equal("Tuesday, December 1, 2026", Header(site.Get("?filter=2026-12-16")));
+            Assert.Equal("Tuesday, December 1, 2026", ExampleSite.Header(site.Get("?filter=2026-12-16")));
 
             string page = site.Get("?CalendarDate=2026-12-14&filter=asmith&options=title=Calendar of {filter}");
             Assert.Contains("<h2 class=\"ms-webpart-titleText\">Calendar of asmith</h2>", page);
