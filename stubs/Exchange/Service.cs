@@ -16,11 +16,9 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public ExchangeService(ExchangeVersion requestedServerVersion, TimeZoneInfo timeZone)
         {
-            RequestedServerVersion = requestedServerVersion;
             TimeZone = timeZone;
         }
 
-        public ExchangeVersion RequestedServerVersion { get; private set; }
         public NetworkCredential Credentials { get; set; }
         public Uri Url { get; set; }
         public TimeZoneInfo TimeZone { get; private set; }
