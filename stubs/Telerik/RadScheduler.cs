@@ -304,7 +304,6 @@ namespace Telerik.Web.UI
             writer.Write("<div class=\"rs" + SelectedView + "\"><table class=\"rsContentTable\" style=\"width:100%\">");
             if (SelectedView == SchedulerViewType.MonthView)
             {
-                WeekStart(start, out days);
                 for (DateTime week = start; week < end; week = week.AddDays(7))
                 {
                     writer.Write("<tr>");
