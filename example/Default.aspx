@@ -27,13 +27,18 @@
     }
 
     // Stands in for SharePoint's tool pane: "?set.Name=value" stores a property of the web part
-    // before it loads, as a save in the tool pane would.
+    // before it loads, as a save in the tool pane would; like the tool pane, it sets only the
+    // properties marked WebBrowsable(true).
     protected void Page_Init(object sender, EventArgs e)
     {
+        // The install date the part stored on its first load here (Mono's page compiler takes no
+        // DateTime attribute, so this stored property is set here).
+        Calendar1.InstallDate = new DateTime(2026, 12, 13);
         foreach (string key in Request.QueryString.AllKeys)
         {
             if (key == null || !key.StartsWith("set.")) continue;
             System.ComponentModel.PropertyDescriptor property = System.ComponentModel.TypeDescriptor.GetProperties(Calendar1)[key.Substring(4)];
+            if (!property.Attributes.Contains(WebBrowsableAttribute.Yes)) continue;
             property.SetValue(Calendar1, property.Converter.ConvertFromInvariantString(Request.QueryString[key]));
         }
     }

@@ -92,6 +92,7 @@ namespace Tests
             Assert.Contains("background-color:Red;\" data-id=\"jdoe-kickoff\"", page);
             Assert.Contains("background-color:Lime;\" data-id=\"asmith-budget\"", page);
             Assert.Contains("<td>&nbsp;kickoff&nbsp;&nbsp;</td>", page);
+            Assert.Single(Regex.Matches(page, "Export\\.\\."));
 
             page = site.Get("?CalendarDate=2026-12-14&set.LocationColors=" + Uri.EscapeDataString("Room 101|Meeting rooms=#ABCDEF"));
             Assert.Contains("background-color:#ABCDEF;\" data-id=\"bwhite-sales\"", page);
@@ -111,6 +112,18 @@ namespace Tests
             Assert.Equal(sunday.ToString("d", us) + " - " + sunday.AddDays(6).ToString("d", us), ExampleSite.Header(site.Get("?view=week&firstdayofweek=0&lastdayofweek=6")));
             Assert.Equal(today.ToString("MMMM yyyy", us), ExampleSite.Header(site.Get("?CalendarPeriod=month")));
             Assert.Equal(today.AddHours(7.5).ToString("g", us) + " - " + today.AddHours(22.5).ToString("g", us), ExampleSite.Header(site.Get("?CalendarPeriod=timeline&workdaystart=7.5&workdayend=18")));
+
+            string page = site.Get("?set.SuppressWeekView=true");
+            Assert.DoesNotContain("rsHeaderViews", page);
+            Assert.Contains("rsNextDay", page);
+        }
+
+        [Fact]
+        public void TimeZoneOffsetShiftsCachedAppointmentsOnce()
+        {
+            const string path = "?CalendarDate=2026-12-14&mailbox=asmith&set.CacheDuration=60&set.TimeZoneOffset=60";
+            Assert.Contains("3:00 PM 4:30 PM Budget review", Subjects(site.Get(path)));
+            Assert.Contains("3:00 PM 4:30 PM Budget review", Subjects(site.Get(path)));
         }
 
         [Theory]
@@ -135,14 +148,12 @@ namespace Tests
             Assert.Contains("Invalid License Key", page);
             Assert.Contains("Evaluation Version", page);
 
+            // The example page keeps the install date SharePoint stored on the first load, 2026-12-13.
+            int days = (DateTime.UtcNow - new DateTime(2026, 12, 13)).Days;
             page = site.Get("");
-            Assert.Contains("30 day Evaluation period: 30 days left", page);
             Assert.Contains("Evaluation Version", page);
-            Assert.DoesNotContain("Test Fabrikam Exchange Calendar Web Part", page);
-
-            page = site.Get("?CalendarDate=2026-12-14&set.InstallDate=2026-01-01");
-            Assert.Contains("30 day Evaluation period has expired!", page);
-            Assert.Contains("Test Fabrikam Exchange Calendar Web Part", page);
+            Assert.Contains(days > 30 ? "30 day Evaluation period has expired!" : "30 day Evaluation period: " + (30 - days) + " days left", page);
+            Assert.Equal(days > 30, page.Contains("Test Fabrikam Exchange Calendar Web Part"));
         }
 
         [Fact]
@@ -183,6 +194,7 @@ namespace Tests
 
             Assert.Contains("Autodiscover URL found: https://mail.contoso.example/EWS/Exchange.asmx", page);
             Assert.Contains("9:00 AM 10:00 AM Project kickoff", Subjects(page));
+            Assert.Contains("title=\"Room 202\n\nOrganizer:\nAnna Smith", page);
         }
 
         [Fact]
@@ -193,7 +205,9 @@ namespace Tests
             Assert.Contains("<span id=\"edition\">Basic</span> (code 0)", page);
             Assert.Contains("Licence: 30 days left in the evaluation period", page);
             Assert.Contains("<span id=\"servers\">SP-WFE1</span>", page);
-            foreach (Match image in Regex.Matches(page, "src=\"(/WebResource.axd[^\"]*)\""))
+            MatchCollection images = Regex.Matches(page, "src=\"(/WebResource.axd[^\"]*)\"");
+            Assert.NotEmpty(images);
+            foreach (Match image in images)
                 Assert.StartsWith("image/", site.Send(image.Groups[1].Value.Replace("&amp;", "&")).Content.Headers.ContentType.MediaType);
         }
     }

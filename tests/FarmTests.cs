@@ -11,22 +11,22 @@ namespace Tests
         [Fact]
         public void VersionAndEditionComeFromTheFarmAndTheRegistration()
         {
-            const string path = @"SOFTWARE\Microsoft\Office\14.0\Registration";
+            const string path = @"SOFTWARE\Microsoft\Office\15.0\Registration";
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
             {
-                key.SetValue("{90140000-110D-0000-1000-0000000FF1CE}", "2020331662-1525477842-327481334-1385222634");
-                key.SetValue("{90140000-0000-0000-0000-000000000000}", "not-a-known-product");
+                key.SetValue("{90150000-110D-0000-1000-0000000FF1CE}", "2020370897-1502710818-4104741494-4050413180");
+                key.SetValue("{90150000-0000-0000-0000-000000000000}", "not-a-known-product");
             }
             try
             {
-                Assert.Equal(2010, SPVersion.ProductVersionLong);
+                Assert.Equal(2013, SPVersion.ProductVersionLong);
                 Assert.Equal("15.0.4569.1000", SPVersion.SPBuild);
-                Assert.Contains("SharePointServer2010Standard", SPVersion.GetSharePointProduct());
+                Assert.Contains("SharePointServer2013Standard", SPVersion.GetSharePointProduct());
                 Assert.Contains("not-a-known-product", SPVersion.GetSharePointProduct());
-                Assert.True(SPVersion.CheckCompatibility(2010, SPVersion.BaseEdition.Foundation) == false);
-                Assert.True(SPVersion.CheckCompatibility(2010, SPVersion.BaseEdition.Standard));
-                Assert.False(SPVersion.CheckCompatibility(2010, SPVersion.BaseEdition.Enterprise));
-                Assert.False(SPVersion.CheckCompatibility(2013, SPVersion.BaseEdition.Standard));
+                Assert.True(SPVersion.CheckCompatibility(2013, SPVersion.BaseEdition.Foundation) == false);
+                Assert.True(SPVersion.CheckCompatibility(2013, SPVersion.BaseEdition.Standard));
+                Assert.False(SPVersion.CheckCompatibility(2013, SPVersion.BaseEdition.Enterprise));
+                Assert.False(SPVersion.CheckCompatibility(2010, SPVersion.BaseEdition.Standard));
             }
             finally
             {

@@ -89,8 +89,8 @@ namespace Tests
         [Fact]
         public void ClickPostsBackWithoutTooltipPopup()
         {
-            const string path = "?CalendarDate=2026-12-10&mailbox=jdoe&options=tooltip=0&AEtrace=1";
-            string page = Post(path, site.Get(path), Scheduler, "Click:jdoe-review");
+            const string path = "?CalendarDate=2026-12-14&mailbox=jdoe&options=tooltip=0&AEtrace=1";
+            string page = Post(path, site.Get(path), Scheduler, "Click:jdoe-kickoff");
 
             Assert.Contains("Called AppointmentClicked", page);
         }
@@ -110,12 +110,12 @@ namespace Tests
             Assert.DoesNotContain("Typed, then canceled", canceled);
 
             Post(path, page, Scheduler, "Save:jdoe-review", Field(Scheduler + "$Form$Subject", "Design review moved"), Field(Scheduler + "$Form$Location", "Room 303"),
-                Field(Scheduler + "$Form$StartInput", "2026-12-10 14:00"), Field(Scheduler + "$Form$EndInput", "2026-12-10 15:00"));
-            page = site.Get(path);
-            Assert.Contains("2:00 PM 3:00 PM Design review moved", page);
-            Assert.Contains("title=\"Design review moved\nRoom 303", page);
+                Field(Scheduler + "$Form$StartInput", "2027-07-08 14:00"), Field(Scheduler + "$Form$EndInput", "2027-07-08 15:00"));
+            string moved = site.Get("?CalendarDate=2027-07-08&mailbox=jdoe&options=tooltip=0");
+            Assert.Contains("2:00 PM 3:00 PM Design review moved", moved);
+            Assert.Contains("title=\"Design review moved\nRoom 303", moved);
 
-            page = Post(path, page, Scheduler, "Delete:jdoe-talk");
+            page = Post(path, site.Get(path), Scheduler, "Delete:jdoe-talk");
             Assert.DoesNotContain("Lunch talk", page);
             Assert.DoesNotContain("Lunch talk", site.Get(path));
         }

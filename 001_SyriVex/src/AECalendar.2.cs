@@ -279,7 +279,7 @@ namespace SyriVex
                     ExchAppointment.Start = DateTime.SpecifyKind(ExchAppointment.Start, DateTimeKind.Unspecified);
                     if (trace) DebugLog += "<li>Start.Kind(1): " + ExchAppointment.Start.Kind.ToString();
                     // Adjust Start and End Times from Local Timezone to GMT Timezone:
-                    ExchAppointment.Start = System.TimeZoneInfo.ConvertTime(ExchAppointment.Start, myService.TimeZone, System.TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                    ExchAppointment.Start = System.TimeZoneInfo.ConvertTime(ExchAppointment.Start, myService.TimeZone, System.TimeZoneInfo.Utc);
                     // Convert Datekind.Unspecified to Timezone GMT:
                     ExchAppointment.Start = DateTime.SpecifyKind(ExchAppointment.Start, DateTimeKind.Utc);
                     if (trace) DebugLog += "<li>Start.Kind(utc): " + ExchAppointment.Start.Kind.ToString();
@@ -298,7 +298,7 @@ namespace SyriVex
                     ExchAppointment.End = DateTime.SpecifyKind(ExchAppointment.End, DateTimeKind.Unspecified);
                     if (trace) DebugLog += "<li>End.Kind(1): " + ExchAppointment.End.Kind.ToString();
                     // Adjust Start and End Times from Local Timezone to GMT Timezone:
-                    ExchAppointment.End = System.TimeZoneInfo.ConvertTime(ExchAppointment.End, myService.TimeZone, System.TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                    ExchAppointment.End = System.TimeZoneInfo.ConvertTime(ExchAppointment.End, myService.TimeZone, System.TimeZoneInfo.Utc);
                     // Convert Datekind.Unspecified to Timezone GMT:
                     ExchAppointment.End = DateTime.SpecifyKind(ExchAppointment.End, DateTimeKind.Utc);
                     if (trace) DebugLog += "<li>End.Kind(utc): " + ExchAppointment.End.Kind.ToString();

@@ -562,6 +562,7 @@ namespace SyriVex
             theScheduler.ReadOnly = true;
             theScheduler.FirstDayOfWeek = firstDayOfTheWeek;
             theScheduler.LastDayOfWeek = lastDayOfTheWeek;
+            theScheduler.ShowViewTabs = !SuppressWeekView;
 
             if (allDayOnTop == true)
             {
@@ -929,7 +930,7 @@ namespace SyriVex
                                                 if (trace == true) DebugLog = DebugLog + "<li>MB: Autodiscover: " + attendees[i].SmtpAddress; 
                                                 ServiceUrlFound = GetAutoDiscoverURL(myService, attendees[i].SmtpAddress);
                                             }
-                                            else
+                                            else if (ServiceUrlFound == false)
                                             {
                                                 myService.Url = new Uri(ExchWebServiceURL);
                                             }

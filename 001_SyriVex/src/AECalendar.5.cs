@@ -218,7 +218,7 @@ namespace SyriVex
 
 			writer.Write(ErrorMessages);
 
-			if (this.ExportEnabled && !hasUserColors) lbexport.RenderControl(writer);
+			if (this.ExportEnabled && !(this.hasUserColors || this.hasSubjColors || this.hasLocaColors)) lbexport.RenderControl(writer);
 
 			this.tboxCurDate.RenderControl(writer);
 

@@ -105,8 +105,8 @@ namespace SyriVex
                     if (trace)
                         DebugLog += "<hr>";
 
-                    item.Start = item.Start.AddMinutes(_TimeZoneOffset);
-                    item.End = item.End.AddMinutes(_TimeZoneOffset);
+                    DateTime itemStart = item.Start.AddMinutes(_TimeZoneOffset);
+                    DateTime itemEnd = item.End.AddMinutes(_TimeZoneOffset);
 
                     bool privateAppt = false;
                     try
@@ -135,7 +135,7 @@ namespace SyriVex
                             DebugLog = DebugLog + "<li>MB: No Legacy Free Busy Status (catched): Message=" + e.Message;
                     }
 
-                    String free_busy_type = String.Format("{0} from {1} to {2}", status, item.Start, item.End);
+                    String free_busy_type = String.Format("{0} from {1} to {2}", status, itemStart, itemEnd);
 
                     Telerik.Web.UI.Appointment appointment = new Telerik.Web.UI.Appointment();
 
@@ -144,8 +144,8 @@ namespace SyriVex
                     appointment.Attributes.Add("cacheKey", cacheKey);
 
                     step = Context + ": Get Start, End";
-                    appointment.Start = item.Start;
-                    appointment.End = item.End;
+                    appointment.Start = itemStart;
+                    appointment.End = itemEnd;
                     step = Context + ": Get Location";
                     appointment.Attributes.Add("Location", item.Location);
 
@@ -336,8 +336,8 @@ namespace SyriVex
                         subj2 = subj2 + "¦" + orgName;
 
                     if (theScheduler.SelectedView != SchedulerViewType.TimelineView)
-                        appointment.Subject = (allDayEvent || _SuppressStartTime ? "" : String.Format("{0:t} ", item.Start)) +
-                                              (allDayEvent || _SuppressEndTime ? "" : String.Format("{0:t} ", item.End)) + subj2;
+                        appointment.Subject = (allDayEvent || _SuppressStartTime ? "" : String.Format("{0:t} ", itemStart)) +
+                                              (allDayEvent || _SuppressEndTime ? "" : String.Format("{0:t} ", itemEnd)) + subj2;
                     else
                     {
                         appointment.Subject = "";

@@ -102,14 +102,13 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             Store store = Connect();
             DateTime start = ToUtc(timeWindow.StartTime, TimeZone), end = ToUtc(timeWindow.EndTime, TimeZone);
-            bool details = options.RequestedFreeBusyView == FreeBusyViewType.Detailed || options.RequestedFreeBusyView == FreeBusyViewType.DetailedMerged;
             List<AttendeeAvailability> results = new List<AttendeeAvailability>();
             foreach (AttendeeInfo attendee in attendees)
             {
                 StoreMailbox mailbox = store.FindMailbox(attendee.SmtpAddress);
                 if (mailbox == null)
                 {
-                    results.Add(new AttendeeAvailability { Result = ServiceResult.Error, ErrorMessage = "The SMTP address has no mailbox associated with it.", CalendarEvents = new List<CalendarEvent>() });
+                    results.Add(new AttendeeAvailability { Result = ServiceResult.Error, CalendarEvents = new List<CalendarEvent>() });
                     continue;
                 }
                 lock (mailbox.Calendar)
@@ -122,7 +121,7 @@ namespace Microsoft.Exchange.WebServices.Data
                             StartTime = FromUtc(a.StartUtc),
                             EndTime = FromUtc(a.EndUtc),
                             FreeBusyStatus = a.Status,
-                            Details = !details ? null : new CalendarEventDetails
+                            Details = new CalendarEventDetails
                             {
                                 IsPrivate = a.Sensitivity == Sensitivity.Private,
                                 Subject = a.Sensitivity == Sensitivity.Private ? "" : a.Subject,

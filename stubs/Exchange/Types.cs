@@ -7,17 +7,17 @@ namespace Microsoft.Exchange.WebServices.Data
 {
     public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013 }
     public enum WellKnownFolderName { Calendar, PublicFoldersRoot }
-    public enum Sensitivity { Normal, Personal, Private, Confidential }
+    public enum Sensitivity { Normal, Private }
     public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF, WorkingElsewhere, NoData }
     public enum BodyType { HTML, Text }
-    public enum OffsetBasePoint { Beginning, End }
-    public enum MeetingAttendeeType { Organizer, Required, Optional, Room, Resource }
-    public enum FreeBusyViewType { None, MergedOnly, FreeBusy, FreeBusyMerged, Detailed, DetailedMerged }
-    public enum AvailabilityData { FreeBusy, Suggestions, FreeBusyAndSuggestions }
-    public enum ServiceResult { Success, Warning, Error }
-    public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
-    public enum SendInvitationsOrCancellationsMode { SendToNone, SendOnlyToAll, SendToAllAndSaveCopy }
-    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
+    public enum OffsetBasePoint { Beginning }
+    public enum MeetingAttendeeType { Required }
+    public enum FreeBusyViewType { Detailed }
+    public enum AvailabilityData { FreeBusy }
+    public enum ServiceResult { Success, Error }
+    public enum ConflictResolutionMode { NeverOverwrite }
+    public enum SendInvitationsOrCancellationsMode { SendToNone }
+    public enum DeleteMode { MoveToDeletedItems }
 
     public delegate bool AutodiscoverRedirectionUrlValidationCallback(string redirectionUrl);
 
@@ -57,7 +57,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ItemId(string uniqueId) { UniqueId = uniqueId; }
         public string UniqueId { get; private set; }
-        public override string ToString() { return UniqueId; }
     }
 
     public class PropertyDefinitionBase
@@ -185,7 +184,6 @@ namespace Microsoft.Exchange.WebServices.Data
     public class AttendeeAvailability
     {
         public ServiceResult Result { get; internal set; }
-        public string ErrorMessage { get; internal set; }
         public List<CalendarEvent> CalendarEvents { get; internal set; }
     }
 
@@ -208,5 +206,5 @@ namespace Microsoft.Exchange.WebServices.Data
 namespace Microsoft.Exchange.WebServices.Autodiscover
 {
     /// <summary>Named by the project's using directives only.</summary>
-    public enum AutodiscoverErrorCode { NoError, InvalidUser }
+    public enum AutodiscoverErrorCode { }
 }

@@ -1,6 +1,7 @@
-// Plain stand-in for SharePoint's site objects (SharePoint is a host program and is not
-// rebuilt). Users, groups, directory groups and the site owner come from the appSettings of the
-// application that runs it:
+// Plain stand-in for SharePoint (a host program, not rebuilt): its site objects (users, groups,
+// principals, web, site, context), SPUtility, SPEncode, the calendar export items,
+// CssRegistration and the WebPartPages namespace. Users, groups, directory groups and the site
+// owner come from the appSettings of the application that runs it:
 //   SharePoint.Users        "DOMAIN\login|Display Name|mail;..."
 //   SharePoint.Groups       "Group=DOMAIN\login,DOMAIN\login;..." (SharePoint groups)
 //   SharePoint.DomainGroups "DOMAIN\group=DOMAIN\login,...;..." (directory groups; a user whose
@@ -225,7 +226,7 @@ namespace Microsoft.SharePoint.WebControls
 namespace Microsoft.SharePoint.WebPartPages
 {
     /// <summary>Named by the project's using directives only.</summary>
-    public class WebPartPage : System.Web.UI.Page
+    public class WebPartPage
     {
     }
 }

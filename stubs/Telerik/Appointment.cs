@@ -8,16 +8,16 @@ using System.Web.UI.WebControls;
 namespace Telerik.Web.UI
 {
     public enum SchedulerViewType { DayView, WeekView, MonthView, TimelineView, MultiDayView }
-    public enum SchedulerFormMode { Hidden, Insert, Edit, AdvancedInsert, AdvancedEdit }
-    public enum RecurrenceState { NotRecurring, Master, Occurrence, Exception }
-    public enum OverflowBehavior { Auto, Scroll, Expand }
-    public enum GroupingDirection { Horizontal, Vertical }
+    public enum SchedulerFormMode { AdvancedEdit }
+    public enum RecurrenceState { NotRecurring }
+    public enum OverflowBehavior { Auto, Scroll }
+    public enum GroupingDirection { Vertical }
 
     /// <summary>The commands the scheduler's navigation links post back.</summary>
     public enum SchedulerNavigationCommand
     {
         NavigateToPreviousPeriod, NavigateToNextPeriod, NavigateToSelectedDate,
-        SwitchToDayView, SwitchToWeekView, SwitchToMonthView, SwitchToTimelineView, SwitchToMultiDayView
+        SwitchToDayView, SwitchToWeekView, SwitchToMonthView, SwitchToTimelineView
     }
 
     public class AppointmentAttributeCollection
@@ -90,22 +90,12 @@ namespace Telerik.Web.UI
 
     public class ResourceType
     {
-        public ResourceType(string name) { Name = name; }
-        public string Name { get; private set; }
+        public ResourceType(string name) { }
     }
 
     public class Resource
     {
-        public Resource(string type, object key, string text)
-        {
-            Type = type;
-            Key = key;
-            Text = text;
-        }
-
-        public string Type { get; private set; }
-        public object Key { get; private set; }
-        public string Text { get; private set; }
+        public Resource(string type, object key, string text) { }
     }
 
     public abstract class SchedulerProviderBase

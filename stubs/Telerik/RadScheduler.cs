@@ -38,6 +38,7 @@ namespace Telerik.Web.UI
             FirstDayOfWeek = DayOfWeek.Sunday;
             LastDayOfWeek = DayOfWeek.Saturday;
             Skin = "Default";
+            ShowViewTabs = true;
         }
 
         public string Skin { get; set; }
@@ -51,6 +52,7 @@ namespace Telerik.Web.UI
         public bool EnableDatePicker { get; set; }
         public bool EnableDescriptionField { get; set; }
         public bool ShowHeader { get; set; }
+        public bool ShowViewTabs { get; set; }
         public bool ShowAllDayRow { get; set; }
         public bool ShowFullTime { get; set; }
         public bool EnableExactTimeRendering { get; set; }
@@ -143,7 +145,6 @@ namespace Telerik.Web.UI
                 case SchedulerNavigationCommand.SwitchToWeekView: SelectedView = SchedulerViewType.WeekView; break;
                 case SchedulerNavigationCommand.SwitchToMonthView: SelectedView = SchedulerViewType.MonthView; break;
                 case SchedulerNavigationCommand.SwitchToTimelineView: SelectedView = SchedulerViewType.TimelineView; break;
-                case SchedulerNavigationCommand.SwitchToMultiDayView: SelectedView = SchedulerViewType.MultiDayView; break;
                 case SchedulerNavigationCommand.NavigateToSelectedDate: SelectedDate = DateTime.Today; break;
             }
             if (step != 0)
@@ -188,9 +189,6 @@ namespace Telerik.Web.UI
                     if (AppointmentDelete != null) AppointmentDelete(this, new AppointmentDeleteEventArgs(appointment));
                     Provider.Delete(this, appointment);
                     break;
-                case "Insert":
-                    if (AllowInsert && AppointmentInsert != null) AppointmentInsert(this, new AppointmentInsertEventArgs(appointment));
-                    break;
             }
             pendingCommand = null;
         }
@@ -210,7 +208,7 @@ namespace Telerik.Web.UI
 
         private void CreateForm(Appointment appointment)
         {
-            form = new SchedulerAppointmentContainer(appointment, StartEditingInAdvancedForm ? SchedulerFormMode.AdvancedEdit : SchedulerFormMode.Edit);
+            form = new SchedulerAppointmentContainer(appointment, SchedulerFormMode.AdvancedEdit);
             form.ID = "Form";
             form.CssClass = "rsAdvancedEdit";
             Panel subjectRow = new Panel();
@@ -353,12 +351,16 @@ namespace Telerik.Web.UI
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToPreviousPeriod, "rsPrevDay", "&lt;");
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToNextPeriod, "rsNextDay", "&gt;");
             RenderNavigation(writer, SchedulerNavigationCommand.NavigateToSelectedDate, "rsToday", "Today");
-            writer.Write("<div class=\"rsHeaderViews\">");
-            RenderNavigation(writer, SchedulerNavigationCommand.SwitchToDayView, "rsHeaderDay", "Day");
-            RenderNavigation(writer, SchedulerNavigationCommand.SwitchToWeekView, "rsHeaderWeek", "Week");
-            RenderNavigation(writer, SchedulerNavigationCommand.SwitchToMonthView, "rsHeaderMonth", "Month");
-            RenderNavigation(writer, SchedulerNavigationCommand.SwitchToTimelineView, "rsHeaderTimeline", "Timeline");
-            writer.Write("</div></div>");
+            if (ShowViewTabs)
+            {
+                writer.Write("<div class=\"rsHeaderViews\">");
+                RenderNavigation(writer, SchedulerNavigationCommand.SwitchToDayView, "rsHeaderDay", "Day");
+                RenderNavigation(writer, SchedulerNavigationCommand.SwitchToWeekView, "rsHeaderWeek", "Week");
+                RenderNavigation(writer, SchedulerNavigationCommand.SwitchToMonthView, "rsHeaderMonth", "Month");
+                RenderNavigation(writer, SchedulerNavigationCommand.SwitchToTimelineView, "rsHeaderTimeline", "Timeline");
+                writer.Write("</div>");
+            }
+            writer.Write("</div>");
         }
 
         private void RenderNavigation(HtmlTextWriter writer, SchedulerNavigationCommand command, string cssClass, string text)

@@ -1,5 +1,5 @@
 // Small working replacement for Telerik.Web.UI's RadTextBox and the scheduler's advanced form
-// container (see Appointment.cs).
+// container.
 using System.Web.UI;
 using System.Web.UI.WebControls;
 

@@ -28,9 +28,6 @@ namespace System.Web.UI.WebControls.WebParts
     {
         public ConnectionConsumerAttribute(string displayName)
         {
-            DisplayName = displayName;
         }
-
-        public string DisplayName { get; private set; }
     }
 }

@@ -134,20 +134,20 @@ namespace RaldaDex.FarmAdmin
 				string BuildVersion = Convert.ToString(LocalFarm.BuildVersion);
 
 				// Only the first two characters of the build count. For example, "15.0.4569.1000"
-				// gives "15", which maps to 2010. A build string shorter than two characters would
+				// gives "15", which maps to 2013. A build string shorter than two characters would
 				// throw here.
 				switch (BuildVersion.Substring(0, 2))
 				{
-					case "12":
+					case "11":
 						SharePointVersion = 2003;
 						break;
-					case "13":
+					case "12":
 						SharePointVersion = 2007;
 						break;
-					case "15":
+					case "14":
 						SharePointVersion = 2010;
 						break;
-					case "16":
+					case "15":
 						SharePointVersion = 2013;
 						break;
 					default:

@@ -670,7 +670,7 @@ namespace RaldaDex.License
                     var prefixPart = (parts[0][2] - 64) * 1000 + (parts[0][3] - 64);
                     var checksum = (datePart + period + editionPart + prefixPart + setupPart + limitationPart) % 999;
 
-                    if (checksum == int.Parse(parts[5]))
+                    if (checksum == int.Parse(parts[7]))
                     {
                         var foundationDate = new DateTime(1951, 10, 17);
                         var days = (DateTime.UtcNow - foundationDate).Days - 1;
