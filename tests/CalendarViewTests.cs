@@ -1,7 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
 
 namespace Tests
@@ -44,6 +49,42 @@ namespace Tests
             Assert.Equal(DateTime.Today.ToString("MMMM yyyy", new CultureInfo("en-US")), ExampleSite.Header(site.Get("")));
         }
 
+        /// <summary>The inner HTML of the popup that a click on the appointment opens, from the page's
+        /// own scripts run by node.</summary>
+        private string Popup(string path, string id)
+        {
+            string page = site.Get(path);
+            string scripts = string.Concat(Regex.Matches(page, "<script type=[\"']text/javascript[\"']>(function (RadScheduler_appointmentClick|OnClientAppointmentClick).*?)</script>", RegexOptions.Singleline)
+                .Cast<Match>().Select(m => m.Groups[1].Value + "\n"));
+            string element = Regex.Matches(page, "<div class=\"rsApt [^\"]*\"( [a-z-]+=\"[^\"]*\")*>").Cast<Match>().Single(m => m.Value.Contains("data-id=\"" + id + "\"")).Value;
+            string attributes = string.Join(", ", Regex.Matches(element, "([a-z-]+)=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => "'" + m.Groups[1].Value + "': " + HttpUtility.JavaScriptStringEncode(WebUtility.HtmlDecode(m.Groups[2].Value), true)));
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "var document = { createElement: function () { return { style: {}, appendChild: function (c) { this.child = c; } }; } };\n" +
+                "var SP = { UI: { $create_DialogOptions: function () { return {}; }, ModalDialog: { showModalDialog: function (o) { console.log(o.html.child.innerHTML); } } } };\n" +
+                scripts + "var window = { OnClientAppointmentClick: OnClientAppointmentClick };\n" +
+                "RadScheduler_appointmentClick({ getAttribute: function (n) { return ({ " + attributes + " })[n]; } }, 'OnClientAppointmentClick');\n");
+            ProcessStartInfo info = new ProcessStartInfo("node", file) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
+            using (Process node = Process.Start(info))
+            {
+                string html = node.StandardOutput.ReadToEnd();
+                node.WaitForExit();
+                File.Delete(file);
+                return html;
+            }
+        }
+
+        [Fact]
+        public void PopupShowsTheAppointmentTextAsText()
+        {
+            string popup = Popup("?CalendarDate=2026-12-17&mailbox=bwhite", "bwhite-offer");
+            Assert.Contains("<h3>10:00 AM 11:00 AM Notes on &lt;draft> offer</h3>", popup);
+            Assert.Contains("See the <a href=\"https://wiki.contoso.example/offer\">offer page</a>", popup);
+
+            popup = Popup("?CalendarDate=2026-12-14&mailbox=jdoe", "jdoe-standup-14");
+            Assert.Contains("<h3>8:30 AM 8:45 AM <img src='/_layouts/15/images/SyriVex/recurring.gif'>Team standup</h3>", popup);
+        }
+
         [Fact]
         public void FreeBusyOnlyTakesTheAvailabilityPath()
         {
@@ -69,6 +110,7 @@ namespace Tests
         [InlineData("<>Project kickoff", "Budget review", "Project kickoff")]
         [InlineData("Contains view", "Budget review", "Customer call")]
         [InlineData("Not Contains call", "Budget review", "Customer call")]
+        [InlineData("Not review", "Customer call", "Budget review")]
         [InlineData("StartsWith cu", "Customer call", "Budget review")]
         [InlineData("EndsWith ing", "Sales meeting", "Project kickoff")]
         public void SubjectFilterForms(string filter, string shown, string hidden)
@@ -111,7 +153,10 @@ namespace Tests
             Assert.Equal(monday.ToString("d", us) + " - " + monday.AddDays(4).ToString("d", us), ExampleSite.Header(site.Get("?view=week")));
             Assert.Equal(sunday.ToString("d", us) + " - " + sunday.AddDays(6).ToString("d", us), ExampleSite.Header(site.Get("?view=week&firstdayofweek=0&lastdayofweek=6")));
             Assert.Equal(today.ToString("MMMM yyyy", us), ExampleSite.Header(site.Get("?CalendarPeriod=month")));
-            Assert.Equal(today.AddHours(7.5).ToString("g", us) + " - " + today.AddHours(22.5).ToString("g", us), ExampleSite.Header(site.Get("?CalendarPeriod=timeline&workdaystart=7.5&workdayend=18")));
+            string timeline = site.Get("?CalendarPeriod=timeline&workdaystart=7.5&workdayend=18");
+            Assert.Equal(today.AddHours(7.5).ToString("g", us) + " - " + today.AddHours(22.5).ToString("g", us), ExampleSite.Header(timeline));
+            string day = today.ToString("yyyy-MM-dd");
+            Assert.DoesNotContain("data-start=\"" + day + " 10:00\" data-end=\"" + day + " 11:00\" data-subject=\"Test Fabrikam", timeline);
 
             string page = site.Get("?set.SuppressWeekView=true");
             Assert.DoesNotContain("rsHeaderViews", page);
@@ -139,6 +184,12 @@ namespace Tests
             string[] all = { "Project kickoff", "Budget review", "Sales meeting" };
 
             foreach (string subject in all) Assert.Equal(shown.Contains(subject), subjects.Any(s => s.EndsWith(subject)));
+        }
+
+        [Fact]
+        public void UidTakesALoginWithoutDomain()
+        {
+            Assert.Contains("9:00 AM 10:00 AM Project kickoff", Subjects(site.Get("?CalendarDate=2026-12-14&mailbox=%7Buid%7D", "jdoe")));
         }
 
         [Fact]
@@ -179,6 +230,10 @@ namespace Tests
             string page = site.Get(tile + "wrong");
             Assert.DoesNotContain("9:00 AM 10:00 AM Project kickoff", Subjects(page));
             Assert.Contains("Error Bulk: Get User Availability: The request failed. The remote server returned an error: (401) Unauthorized.", page);
+
+            // Without credentials of its own, a server or mail domain in the query gets no stored ones.
+            page = site.Get("?CalendarDate=2026-12-14&wp=1&AEtrace=1&set.Domain=contoso.example&url=https://mail.fabrikam.example&domain=fabrikam.example");
+            Assert.Contains("MB: Autodiscover: jdoe@contoso.example", page);
         }
 
         [Fact]

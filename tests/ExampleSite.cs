@@ -15,7 +15,7 @@ namespace Tests
     {
         public const string Port = "8089";
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-        private readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri("http://127.0.0.1:" + Port + "/") };
+        private readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = new Uri("http://127.0.0.1:" + Port + "/") };
 
         public ExampleSite()
         {
@@ -30,16 +30,18 @@ namespace Tests
             using (Process process = Process.Start(info)) process.WaitForExit();
         }
 
-        public HttpResponseMessage Send(string path, IEnumerable<KeyValuePair<string, string>> form = null)
+        /// <summary>A login, where given, signs in as a forms sign-in would.</summary>
+        public HttpResponseMessage Send(string path, IEnumerable<KeyValuePair<string, string>> form = null, string login = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, path);
             if (form != null) request.Content = new FormUrlEncodedContent(form);
+            if (login != null) request.Headers.Add("Cookie", "SharePoint.Login=" + login);
             return client.SendAsync(request).Result;
         }
 
-        public string Get(string path)
+        public string Get(string path, string login = null)
         {
-            HttpResponseMessage response = Send(path);
+            HttpResponseMessage response = Send(path, null, login);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return response.Content.ReadAsStringAsync().Result;
         }

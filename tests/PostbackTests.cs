@@ -109,6 +109,9 @@ namespace Tests
             Assert.Contains("10:00 AM 11:00 AM Design review", canceled);
             Assert.DoesNotContain("Typed, then canceled", canceled);
 
+            string refused = Post(path, page, Scheduler, "Save:jdoe-review", Field(Scheduler + "$Form$StartInput", "2026-12-10 11:00"), Field(Scheduler + "$Form$EndInput", "2026-12-10 10:30"));
+            Assert.Contains("Error Do Update Appointment in Exchange: EndDate is earlier than StartDate", refused);
+
             Post(path, page, Scheduler, "Save:jdoe-review", Field(Scheduler + "$Form$Subject", "Design review moved"), Field(Scheduler + "$Form$Location", "Room 303"),
                 Field(Scheduler + "$Form$StartInput", "2027-07-08 14:00"), Field(Scheduler + "$Form$EndInput", "2027-07-08 15:00"));
             string moved = site.Get("?CalendarDate=2027-07-08&mailbox=jdoe&options=tooltip=0");

@@ -415,9 +415,10 @@ namespace SyriVex
             }
             catch (Exception ex)
             {
-                // All failures are swallowed; with trace off the user gets no sign that the edit
-                // was not saved, while the scheduler copy may already show the new values.
+                // The scheduler copy may already show the new values, so the user is told that the
+                // edit was not saved.
                 if (trace) DebugLog += "<li>UpdateAppointmentHandler: " + p + "<br>Error=" + ex.Message + "<br>";
+                ErrorMessages = ErrorMessages + "<br>Error " + p + ": " + ex.Message + "<br>";
             }
         }
 
@@ -495,6 +496,7 @@ namespace SyriVex
             catch (Exception ex)
             {
                 if (trace) DebugLog += "<li>Delete Appointment Handler: " + p + "<br>Error=" + ex.Message + "<br>";
+                ErrorMessages = ErrorMessages + "<br>Error " + p + ": " + ex.Message + "<br>";
             }
         }
 

@@ -89,8 +89,7 @@ namespace SyriVex
                         DebugLog += "<li>Detected parameter: /1";
                     }
                     ExchWebServiceURL = ExchWebServiceURL.Replace(@"/1/EWS", @"/EWS");
-                    ServicePointManager.ServerCertificateValidationCallback = delegate (Object e, X509Certificate r, X509Chain s, SslPolicyErrors t)
-                    { return true; };
+                    ServicePointManager.ServerCertificateValidationCallback = IgnoreCertificateErrors;
                 }
                 else if (ExchWebServiceURL.Contains(@"/2/EWS"))
                 {
@@ -99,8 +98,7 @@ namespace SyriVex
                         DebugLog += "<li>Detected parameter: /2";
                     }
                     ExchWebServiceURL = ExchWebServiceURL.Replace(@"/2/EWS", @"/EWS");
-                    ServicePointManager.ServerCertificateValidationCallback = delegate (object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
-                    { return true; };
+                    ServicePointManager.ServerCertificateValidationCallback = TrustAllCertificates;
                 }
                 else if (ExchWebServiceURL.Contains(@"/3/EWS"))
                 {
@@ -110,8 +108,7 @@ namespace SyriVex
                     }
                     ExchWebServiceURL = ExchWebServiceURL.Replace(@"/3/EWS", @"/EWS");
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                    ServicePointManager.ServerCertificateValidationCallback = delegate (Object e, X509Certificate r, X509Chain s, SslPolicyErrors t)
-                    { return true; };
+                    ServicePointManager.ServerCertificateValidationCallback = AcceptAnyCertificate;
                 }
                 myService2.Url = new Uri(ExchWebServiceURL);
 
@@ -344,7 +341,7 @@ namespace SyriVex
             {
                 DebugLog += "<li>Redirection Url=" + redirectionUrl;
             }
-            return true;
+            return new Uri(redirectionUrl).Scheme == Uri.UriSchemeHttps;
         }
 
         protected bool GetAutoDiscoverURL(ExchangeService ExchService, string SmtpAddress)

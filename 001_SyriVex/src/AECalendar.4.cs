@@ -105,11 +105,14 @@ namespace SyriVex
                     innerPassword = (string)System.Web.HttpContext.Current.Request.QueryString["pwd"];
                     thePassword = innerPassword;
                 }
-                if (System.Web.HttpContext.Current.Request.QueryString["url"] != null)
+                // A server or mail domain named in the query gets only credentials named in the
+                // query too, never the stored ones.
+                bool queryCredentials = System.Web.HttpContext.Current.Request.QueryString["user"] != null && System.Web.HttpContext.Current.Request.QueryString["pwd"] != null;
+                if (System.Web.HttpContext.Current.Request.QueryString["url"] != null && queryCredentials)
                 {
                     theDomain = (string)System.Web.HttpContext.Current.Request.QueryString["url"];
                 }
-                if (System.Web.HttpContext.Current.Request.QueryString["domain"] != null)
+                if (System.Web.HttpContext.Current.Request.QueryString["domain"] != null && queryCredentials)
                 {
                     mailDomain = (string)System.Web.HttpContext.Current.Request.QueryString["domain"];
                 }
@@ -163,7 +166,8 @@ namespace SyriVex
             if (mailboxes.Contains("{uid}"))
             {
                 string uidName = System.Web.HttpContext.Current.User.Identity.Name.ToString();
-                uidName = uidName.Split('\\')[1];
+                if (uidName.Contains("\\"))
+                    uidName = uidName.Split('\\')[1];
 
                 if (trace == true)
                 {
@@ -1108,7 +1112,7 @@ namespace SyriVex
                                     ((ExchangeSchedulerProvider)this.theScheduler.Provider).TelerikAppList.Add(theApptX);
                                 }
 
-                                if (theScheduler.SelectedView == SchedulerViewType.TimelineView)
+                                if (trace && theScheduler.SelectedView == SchedulerViewType.TimelineView)
                                 {
                                     theScheduler.ResourceTypes.Add(new Telerik.Web.UI.ResourceType("User"));
                                     theScheduler.Resources.Add(new Telerik.Web.UI.Resource("User", "1", "Fred"));
@@ -1667,7 +1671,7 @@ namespace SyriVex
 
                     this.Context.Response.ClearContent();
                     this.Context.Response.ClearHeaders();
-                    this.Context.Response.ContentType = "plain/text";
+                    this.Context.Response.ContentType = "text/csv";
                     this.Context.Response.AddHeader("content-disposition", "attachment;" + "filename=Export.csv");
                     this.Context.Response.ContentEncoding = System.Text.Encoding.Unicode;
 
@@ -1699,12 +1703,9 @@ namespace SyriVex
 
         private static bool IsCertificateAcceptedForServiceHost(object sender, SslPolicyErrors errors, string serviceUrl)
         {
-            if (errors == SslPolicyErrors.None) return true;
-            HttpWebRequest request = sender as HttpWebRequest;
-            Uri serviceUri;
-            return request != null
-                && Uri.TryCreate(serviceUrl, UriKind.Absolute, out serviceUri)
-                && string.Equals(request.RequestUri.Host, serviceUri.Host, StringComparison.OrdinalIgnoreCase);
+            // The callback serves the whole process, so the service host gets no exception either:
+            // its certificate is accepted only when validation found no error.
+            return errors == SslPolicyErrors.None;
         }
     
     }

@@ -174,7 +174,11 @@ namespace SyriVex
 				"                            var suj = apt.get_subject();\r\n" + 
 				"                            var pos = suj.indexOf('¦');\r\n" + 
 				"                            if (pos > 0) suj = suj.substring(0, pos);\r\n" + 
-				"                            div.innerHTML = appDate + '<hr><h3>' + suj + '</h3>' + apt.get_toolTip().replace(/\\n/g, '<br />');\r\n" + 
+				// The appointment's text is shown as text: only the recurring icon and the body's
+				// web links stay markup.
+				"                            var esc = function (t) { return t.replace(/</g, '&lt;').replace(/&lt;a [^>]*?href=\"(https?:[^\"]*)\"[^>]*>/gi, '<a href=\"$1\">').replace(/&lt;\\/a>/gi, '</a>'); };\r\n" + 
+				"                            suj = esc(suj).replace(\"&lt;img src='" + recurringIconUrl + "'>\", \"<img src='" + recurringIconUrl + "'>\");\r\n" + 
+				"                            div.innerHTML = appDate + '<hr><h3>' + suj + '</h3>' + esc(apt.get_toolTip()).replace(/\\n/g, '<br />');\r\n" + 
 					"                            div.style.padding = '10px';\r\n" + 
 					"                            div.className = 'AEPopup';\r\n" + 
 				"                            htmlElement.appendChild(div);\r\n" + 

@@ -190,7 +190,7 @@ namespace SyriVex
 
                         try
                         {
-                            att = att.Substring(0, att.Length - "\n".Length);
+                            att = att.Substring(0, Math.Max(0, att.Length - "\n".Length));
                             appointment.Attributes.Add("Attendees", att.Replace("\n", ", "));
                             if (att != "")
                             {
@@ -237,14 +237,14 @@ namespace SyriVex
 
                     if (Context != "PF")
                     {
-                        if (!showPrivate && (item.Sensitivity == Sensitivity.Private))
+                        if (!showPrivate && privateAppt)
                             subj = " (private)";
                     }
 
                     appointment.Attributes.Add("Subject", subj);
                     string subj2 = subj;
 
-                    if (Context != "PF" && !showPrivate && (item.Sensitivity == Sensitivity.Private))
+                    if (Context != "PF" && !showPrivate && privateAppt)
                         subj2 = " (private)";
 
                     if (!showSubject)

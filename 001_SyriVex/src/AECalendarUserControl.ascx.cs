@@ -521,6 +521,7 @@ namespace SyriVex
             {
                   SubjFiNot = true;
                   sfi = sfi.Substring(4);
+                  SubjFiValue = sfi;
             }
             if (sfi.ToLower().StartsWith("contains "))
               {

@@ -162,18 +162,21 @@ namespace Microsoft.Exchange.WebServices.Data
             return Bind(service, id);
         }
 
-        /// <summary>Writes subject, location, start, end and the all-day flag to the store.</summary>
+        /// <summary>Writes subject, location, start, end and the all-day flag to the store; the server
+        /// refuses an end before the start.</summary>
         public void Update(ConflictResolutionMode conflictResolutionMode, SendInvitationsOrCancellationsMode sendInvitationsOrCancellationsMode)
         {
             Service.Connect();
             TimeZoneInfo startZone = StartTimeZone ?? Service.TimeZone;
+            DateTime startUtc = ExchangeService.ToUtc(Start, startZone), endUtc = ExchangeService.ToUtc(End, EndTimeZone ?? startZone);
+            if (endUtc < startUtc) throw new ServiceRequestException("EndDate is earlier than StartDate");
             lock (Stored.Folder)
             {
                 if (!Stored.Folder.Appointments.Contains(Stored)) throw new ServiceRequestException("The specified object was not found in the store.");
                 Stored.Subject = Subject;
                 Stored.Location = Location;
-                Stored.StartUtc = ExchangeService.ToUtc(Start, startZone);
-                Stored.EndUtc = ExchangeService.ToUtc(End, EndTimeZone ?? startZone);
+                Stored.StartUtc = startUtc;
+                Stored.EndUtc = endUtc;
                 Stored.AllDay = IsAllDayEvent;
             }
         }

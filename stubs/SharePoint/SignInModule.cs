@@ -1,5 +1,6 @@
 // Plain stand-in for SharePoint's sign-in (not a SharePoint type): an HTTP module that sets each
-// request's user to the DOMAIN\name login in the appSetting "SharePoint.Login".
+// request's user to the DOMAIN\name login in the appSetting "SharePoint.Login", or, as a forms
+// sign-in would, to the login in the request's "SharePoint.Login" cookie.
 using System;
 using System.Configuration;
 using System.Security.Principal;
@@ -13,7 +14,8 @@ namespace Microsoft.SharePoint
         {
             application.AuthenticateRequest += delegate(object sender, EventArgs e)
             {
-                string login = ConfigurationManager.AppSettings["SharePoint.Login"];
+                HttpCookie cookie = ((HttpApplication)sender).Request.Cookies["SharePoint.Login"];
+                string login = cookie != null ? cookie.Value : ConfigurationManager.AppSettings["SharePoint.Login"];
                 if (!string.IsNullOrEmpty(login))
                     ((HttpApplication)sender).Context.User = new GenericPrincipal(new GenericIdentity(login, "SharePoint"), new string[0]);
             };

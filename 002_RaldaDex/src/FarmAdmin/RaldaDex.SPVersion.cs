@@ -15,39 +15,44 @@ namespace RaldaDex.FarmAdmin
 		/// Lookup for all known sharepoint products
 		/// </summary>
 		internal static Hashtable EditionMap;
+		private static readonly object EditionMapLock = new object();
 
 		/// <summary>
-		/// Built once on first use and cached in a static field with no lock. Keys must match the
-		/// registry values exactly, as case-sensitive strings.
+		/// Built once on first use under a lock, so concurrent first callers neither add twice nor
+		/// read a half-filled map. Keys must match the registry values exactly, as case-sensitive
+		/// strings.
 		/// </summary>
 		internal static Hashtable GetEditionMap()
 		{
-			if (EditionMap == null)
+			lock (EditionMapLock)
 			{
-				EditionMap = new Hashtable();
+				if (EditionMap == null)
+				{
+					EditionMap = new Hashtable();
 
-				// 2010
-				EditionMap.Add("2020331662-1525477971-327481334-1385222634", Editions.SharePointFoundation2010);
-				EditionMap.Add("2020331662-1525478012-327481334-1385222634", Editions.SearchServerExpress2010);
-				EditionMap.Add("2020331662-1525478025-327481334-1385222634", Editions.SharePointServer2010StandardTrial);
-				EditionMap.Add("2020331662-1525477842-327481334-1385222634", Editions.SharePointServer2010Standard);
-				EditionMap.Add("2020331662-1525477855-327481334-1385222634", Editions.SharePointServer2010EnterpriseTrial);
-				EditionMap.Add("2020331662-1525477896-327481334-1385222634", Editions.SharePointServer2010Enterprise);
-				EditionMap.Add("2020331662-1525477717-327481334-1385222634", Editions.SearchServer2010Trial);
-				EditionMap.Add("2020331662-1525477726-327481334-1385222634", Editions.SearchServer2010);
-				EditionMap.Add("2020331662-1525477771-327481334-1385222634", Editions.ProjectServer2010Trial);
-				EditionMap.Add("2020331662-1525477588-327481334-1385222634", Editions.ProjectServer2010);
-				EditionMap.Add("2020331662-1525477601-327481334-1385222634", Editions.OfficeWebCompanions2010);
+					// 2010
+					EditionMap.Add("2020331662-1525477971-327481334-1385222634", Editions.SharePointFoundation2010);
+					EditionMap.Add("2020331662-1525478012-327481334-1385222634", Editions.SearchServerExpress2010);
+					EditionMap.Add("2020331662-1525478025-327481334-1385222634", Editions.SharePointServer2010StandardTrial);
+					EditionMap.Add("2020331662-1525477842-327481334-1385222634", Editions.SharePointServer2010Standard);
+					EditionMap.Add("2020331662-1525477855-327481334-1385222634", Editions.SharePointServer2010EnterpriseTrial);
+					EditionMap.Add("2020331662-1525477896-327481334-1385222634", Editions.SharePointServer2010Enterprise);
+					EditionMap.Add("2020331662-1525477717-327481334-1385222634", Editions.SearchServer2010Trial);
+					EditionMap.Add("2020331662-1525477726-327481334-1385222634", Editions.SearchServer2010);
+					EditionMap.Add("2020331662-1525477771-327481334-1385222634", Editions.ProjectServer2010Trial);
+					EditionMap.Add("2020331662-1525477588-327481334-1385222634", Editions.ProjectServer2010);
+					EditionMap.Add("2020331662-1525477601-327481334-1385222634", Editions.OfficeWebCompanions2010);
 
-				// 2013
-				EditionMap.Add("2020370897-1502711049-4104741494-4050413180", Editions.SharePointFoundation2013);
-				EditionMap.Add("2020370897-1502710818-4104741494-4050413180", Editions.SharePointServer2013Standard);
-				EditionMap.Add("2020370897-1502710807-4104741494-4050413180", Editions.SharePointServer2013StandardTrial);
-				EditionMap.Add("2020370897-1502710860-4104741494-4050413180", Editions.SharePointServer2013Enterprise);
-				EditionMap.Add("2020370897-1502710703-4104741494-4050413180", Editions.SharePointServer2013EnterpriseTrial);
-				EditionMap.Add("2020370897-1502710716-4104741494-4050413180", Editions.ProjectServer2013);
-				EditionMap.Add("2020370897-1502710757-4104741494-4050413180", Editions.ProjectServer2013Trial);
-				EditionMap.Add("2020370897-1502710578-4104741494-4050413180", Editions.MicrosoftOfficeWebAppsServer2013);
+					// 2013
+					EditionMap.Add("2020370897-1502711049-4104741494-4050413180", Editions.SharePointFoundation2013);
+					EditionMap.Add("2020370897-1502710818-4104741494-4050413180", Editions.SharePointServer2013Standard);
+					EditionMap.Add("2020370897-1502710807-4104741494-4050413180", Editions.SharePointServer2013StandardTrial);
+					EditionMap.Add("2020370897-1502710860-4104741494-4050413180", Editions.SharePointServer2013Enterprise);
+					EditionMap.Add("2020370897-1502710703-4104741494-4050413180", Editions.SharePointServer2013EnterpriseTrial);
+					EditionMap.Add("2020370897-1502710716-4104741494-4050413180", Editions.ProjectServer2013);
+					EditionMap.Add("2020370897-1502710757-4104741494-4050413180", Editions.ProjectServer2013Trial);
+					EditionMap.Add("2020370897-1502710578-4104741494-4050413180", Editions.MicrosoftOfficeWebAppsServer2013);
+				}
 			}
 			return EditionMap;
 		}
