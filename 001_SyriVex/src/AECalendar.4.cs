@@ -840,12 +840,7 @@ namespace SyriVex
                                 DebugLog = DebugLog + "<li>MB: Detected parameter: /1";
                             }
                             ExchWebServiceURL = ExchWebServiceURL.Replace("/1/EWS", "/EWS");
-                            string ewsUrl1 = ExchWebServiceURL;
-                            ServicePointManager.ServerCertificateValidationCallback =
-                                delegate(Object obj, X509Certificate r, X509Chain s, SslPolicyErrors t)
-                                {
-                                    return IsCertificateAcceptedForServiceHost(obj, t, ewsUrl1);
-                                };
+                            ServicePointManager.ServerCertificateValidationCallback = IgnoreCertificateErrors;
                         }
                         else if (ExchWebServiceURL.Contains("/2/EWS"))
                         {
@@ -854,12 +849,7 @@ namespace SyriVex
                                 DebugLog = DebugLog + "<li>MB: Detected parameter: /2";
                             }
                             ExchWebServiceURL = ExchWebServiceURL.Replace("/2/EWS", "/EWS");
-                            string ewsUrl2 = ExchWebServiceURL;
-                            ServicePointManager.ServerCertificateValidationCallback =
-                                delegate(Object obj, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors errors)
-                                {
-                                    return IsCertificateAcceptedForServiceHost(obj, errors, ewsUrl2);
-                                };
+                            ServicePointManager.ServerCertificateValidationCallback = TrustAllCertificates;
                         }
                         else if (ExchWebServiceURL.Contains("/3/EWS"))
                         {
@@ -869,12 +859,7 @@ namespace SyriVex
                             }
                             ExchWebServiceURL = ExchWebServiceURL.Replace("/3/EWS", "/EWS");
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                            string ewsUrl3 = ExchWebServiceURL;
-                            ServicePointManager.ServerCertificateValidationCallback =
-                                delegate(Object obj, X509Certificate r, X509Chain s, SslPolicyErrors t)
-                                {
-                                    return IsCertificateAcceptedForServiceHost(obj, t, ewsUrl3);
-                                };
+                            ServicePointManager.ServerCertificateValidationCallback = AcceptAnyCertificate;
                         }
 
                         if (trace == true)
@@ -1699,13 +1684,6 @@ namespace SyriVex
             }
 
             base.OnPreRender(e);
-        }
-
-        private static bool IsCertificateAcceptedForServiceHost(object sender, SslPolicyErrors errors, string serviceUrl)
-        {
-            // The callback serves the whole process, so the service host gets no exception either:
-            // its certificate is accepted only when validation found no error.
-            return errors == SslPolicyErrors.None;
         }
     
     }
