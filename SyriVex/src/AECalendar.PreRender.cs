@@ -874,7 +874,7 @@ namespace SyriVex
 
                         if (trace == true)
                         {
-                            DebugLog = DebugLog + "<li>MB: End of Initialization, Suppress Body=" + SuppressProps[2] + ", Suppress Attendees=" + SuppressProps[1] + ", Suppress Organizer=" + SuppressProps[0];
+                            DebugLog = DebugLog + "<li>MB: End of Initialization, Suppress Body=" + SuppressProps[(int)ToolTipIx.Body] + ", Suppress Attendees=" + SuppressProps[(int)ToolTipIx.Attendees] + ", Suppress Organizer=" + SuppressProps[(int)ToolTipIx.Organizer];
                         }
 
                         //****************
@@ -882,7 +882,7 @@ namespace SyriVex
                         //****************
                         try
                         {
-                            if (SuppressProps[2] == false || SuppressProps[1] == false || SuppressProps[0] == false)
+                            if (SuppressProps[(int)ToolTipIx.Body] == false || SuppressProps[(int)ToolTipIx.Attendees] == false || SuppressProps[(int)ToolTipIx.Organizer] == false)
                             {
                                 if (trace == true)
                                 {
@@ -995,16 +995,16 @@ namespace SyriVex
                                                     AppointmentSchema.IsRecurring,
                                                     ItemSchema.Sensitivity
                                                     );
-                                                    if (SuppressProps[2] == false)
+                                                    if (SuppressProps[(int)ToolTipIx.Body] == false)
                                                     {
                                                         properties.Add(ItemSchema.Body);
                                                     }
-                                                    if (SuppressProps[1] == false)
+                                                    if (SuppressProps[(int)ToolTipIx.Attendees] == false)
                                                     {
                                                         properties.Add(AppointmentSchema.RequiredAttendees);
                                                         properties.Add(AppointmentSchema.OptionalAttendees);
                                                     }
-                                                    if (SuppressProps[0] == false)
+                                                    if (SuppressProps[(int)ToolTipIx.Organizer] == false)
                                                     {
                                                         properties.Add(AppointmentSchema.Organizer);
                                                     }
@@ -1122,7 +1122,7 @@ namespace SyriVex
                             
                             
                             // Availability
-                            if ((SuppressProps[2] == true && SuppressProps[1] == true && SuppressProps[0] == true) || typesFailed == true)
+                            if ((SuppressProps[(int)ToolTipIx.Body] == true && SuppressProps[(int)ToolTipIx.Attendees] == true && SuppressProps[(int)ToolTipIx.Organizer] == true) || typesFailed == true)
                             {
                                 currentMethod = "<br>Bulk: Initialize Get Bulk Availability ";
                                 AvailabilityOptions myOptions = new AvailabilityOptions();
@@ -1156,7 +1156,7 @@ namespace SyriVex
                                 for (int j = 0; j < myResults.AttendeesAvailability.Count; j++)
                                 {
 
-                                    bool alreadyLoaded = (SuppressProps[2] == false || SuppressProps[1] == false || SuppressProps[0] == false) && EvalSuccess[j];
+                                    bool alreadyLoaded = (SuppressProps[(int)ToolTipIx.Body] == false || SuppressProps[(int)ToolTipIx.Attendees] == false || SuppressProps[(int)ToolTipIx.Organizer] == false) && EvalSuccess[j];
                                     if (alreadyLoaded == false)
                                     {
                                         try

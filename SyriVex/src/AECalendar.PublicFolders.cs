@@ -254,18 +254,18 @@ namespace SyriVex
                                                                 AppointmentSchema.IsRecurring
                                                                 );
 
-                            if (!SuppressProps[2])
+                            if (!SuppressProps[(int)ToolTipIx.Body])
                             {
                                 props.Add(ItemSchema.Body);
                             }
 
-                            if (!SuppressProps[1])
+                            if (!SuppressProps[(int)ToolTipIx.Attendees])
                             {
                                 props.Add(AppointmentSchema.RequiredAttendees);
                                 props.Add(AppointmentSchema.OptionalAttendees);
                             }
 
-                            if (!SuppressProps[0])
+                            if (!SuppressProps[(int)ToolTipIx.Organizer])
                             {
                                 props.Add(AppointmentSchema.Organizer);
                             }

@@ -336,7 +336,7 @@ namespace SyriVex
 				if ((pos > -1) && (ttte.Length > pos + 1)) // separator found and not in last position
 				{
 					s = ttte.Substring(pos + 1);
-					for (int j = 0; j < 3; j++)
+					for (int j = 0; j < (int)ToolTipIx.Count; j++)
 					{
 						if (s.IndexOf(ToolTipPlaceHolders[j],
 							StringComparison.CurrentCultureIgnoreCase) > -1)

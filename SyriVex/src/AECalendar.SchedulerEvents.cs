@@ -58,7 +58,7 @@ namespace SyriVex
                     // The table is only attached when at least one of Location, Organizer or
                     // Attendees will be shown, so no empty table is rendered; rows are still added
                     // to a detached table in no case because each row has the same condition.
-                    if (!_SuppressLocation || !(SuppressProps[0] && SuppressProps[1]))
+                    if (!_SuppressLocation || !(SuppressProps[(int)ToolTipIx.Organizer] && SuppressProps[(int)ToolTipIx.Attendees]))
                     {
                         // Added beside the Subject box so the rows share its layout; the Location
                         // control ID is what UpdateAppointmentHandler searches for in the posted
@@ -111,7 +111,7 @@ namespace SyriVex
                         htmlCellValueLocation.Controls.Add(Location);
                     }
                     //---- Organizer --------------------------------------
-                    if (!SuppressProps[0])
+                    if (!SuppressProps[(int)ToolTipIx.Organizer])
                     {
                         p = "Organizer";
                         RadTextBox Organizer = new RadTextBox();
@@ -155,7 +155,7 @@ namespace SyriVex
                     }
 
                     //---- Attendees --------------------------------------
-                    if (!SuppressProps[1])
+                    if (!SuppressProps[(int)ToolTipIx.Attendees])
                     {
                         p = "Attendees";
                         RadTextBox Attendees = new RadTextBox();
