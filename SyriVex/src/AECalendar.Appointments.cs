@@ -26,8 +26,8 @@ namespace SyriVex
         protected string _PublicFolders = "";
         protected string _MailDomain = "";
         protected string _TimeZoneID = "";
-        protected float _WorkDayStart = (float)8.0;
-        protected float _WorkDayEnd = (float)17.0;
+        protected float _WorkDayStart = 8.0f;
+        protected float _WorkDayEnd = 17.0f;
         protected DayOfWeek _FirstDayOfWeek = DayOfWeek.Monday;
         protected DayOfWeek _LastDayOfWeek = DayOfWeek.Friday;
         protected CalendarSkinEn _CalendarSkin = CalendarSkinEn.Default;

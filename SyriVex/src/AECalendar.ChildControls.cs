@@ -460,7 +460,7 @@ namespace SyriVex
 
         if (Page.Request.QueryString["CalendarPeriod"] != null)
         {
-            switch (Page.Request.QueryString["CalendarPeriod"].ToString().ToLower())
+            switch (Page.Request.QueryString["CalendarPeriod"].ToLower())
             {
                 case "day":
                     theScheduler.SelectedView = SchedulerViewType.DayView;

@@ -45,13 +45,13 @@ namespace SyriVex
 
             if (System.Web.HttpContext.Current.Request.QueryString["mailbox"] != null)
             {
-                mailboxes = (string)System.Web.HttpContext.Current.Request.QueryString["mailbox"];
+                mailboxes = System.Web.HttpContext.Current.Request.QueryString["mailbox"];
             }
 
                 publicFolders = _PublicFolders;
             if (System.Web.HttpContext.Current.Request.QueryString["pf"] != null)
             {
-                publicFolders = (string)System.Web.HttpContext.Current.Request.QueryString["pf"];
+                publicFolders = System.Web.HttpContext.Current.Request.QueryString["pf"];
             }
 
             string thePassword = _Password;
@@ -59,36 +59,36 @@ namespace SyriVex
             float theWorkDayStart = _WorkDayStart;
             if (System.Web.HttpContext.Current.Request.QueryString["workdaystart"] != null)
             {
-                theWorkDayStart = float.Parse((string)System.Web.HttpContext.Current.Request.QueryString["workdaystart"]);
+                theWorkDayStart = float.Parse(System.Web.HttpContext.Current.Request.QueryString["workdaystart"]);
             }
             float  theWorkDayEnd = _WorkDayEnd;
             if (HttpContext.Current.Request.QueryString["workdayend"] != null)
             {
-                theWorkDayEnd = float.Parse((string)System.Web.HttpContext.Current.Request.QueryString["workdayend"]);
+                theWorkDayEnd = float.Parse(System.Web.HttpContext.Current.Request.QueryString["workdayend"]);
             }
 
             DayOfWeek firstDayOfTheWeek = _FirstDayOfWeek;
             if (System.Web.HttpContext.Current.Request.QueryString["firstdayofweek"] != null)
             {
-                firstDayOfTheWeek = (DayOfWeek)int.Parse((string)System.Web.HttpContext.Current.Request.QueryString["firstdayofweek"]);
+                firstDayOfTheWeek = (DayOfWeek)int.Parse(System.Web.HttpContext.Current.Request.QueryString["firstdayofweek"]);
             }
 
             DayOfWeek lastDayOfTheWeek = _LastDayOfWeek;
             if (System.Web.HttpContext.Current.Request.QueryString["lastdayofweek"] != null)
             {
-                lastDayOfTheWeek = (DayOfWeek)int.Parse((string)System.Web.HttpContext.Current.Request.QueryString["lastdayofweek"]);
+                lastDayOfTheWeek = (DayOfWeek)int.Parse(System.Web.HttpContext.Current.Request.QueryString["lastdayofweek"]);
             }
             
             int calHeight = _CalendarHeight;
             if (System.Web.HttpContext.Current.Request.QueryString["ih"] != null && System.Web.HttpContext.Current.Request.QueryString["ih"] != "")
             {
-                calHeight = int.Parse((string)System.Web.HttpContext.Current.Request.QueryString["ih"]);
+                calHeight = int.Parse(System.Web.HttpContext.Current.Request.QueryString["ih"]);
             }
 
             int calEntryHeight = _CalendarEntryHeight;
             if (System.Web.HttpContext.Current.Request.QueryString["rowheight"] != null)
             {
-                calEntryHeight = int.Parse((string)System.Web.HttpContext.Current.Request.QueryString["rowheight"]);
+                calEntryHeight = int.Parse(System.Web.HttpContext.Current.Request.QueryString["rowheight"]);
             }
 
             cacheDuration = _CacheDuration;
@@ -98,11 +98,11 @@ namespace SyriVex
             {
                 if (System.Web.HttpContext.Current.Request.QueryString["user"] != null)
                 {
-                    theUser = (string)System.Web.HttpContext.Current.Request.QueryString["user"];
+                    theUser = System.Web.HttpContext.Current.Request.QueryString["user"];
                 }
                 if (System.Web.HttpContext.Current.Request.QueryString["pwd"] != null)
                 {
-                    innerPassword = (string)System.Web.HttpContext.Current.Request.QueryString["pwd"];
+                    innerPassword = System.Web.HttpContext.Current.Request.QueryString["pwd"];
                     thePassword = innerPassword;
                 }
                 // A server or mail domain named in the query gets only credentials named in the
@@ -110,19 +110,19 @@ namespace SyriVex
                 bool queryCredentials = System.Web.HttpContext.Current.Request.QueryString["user"] != null && System.Web.HttpContext.Current.Request.QueryString["pwd"] != null;
                 if (System.Web.HttpContext.Current.Request.QueryString["url"] != null && queryCredentials)
                 {
-                    theDomain = (string)System.Web.HttpContext.Current.Request.QueryString["url"];
+                    theDomain = System.Web.HttpContext.Current.Request.QueryString["url"];
                 }
                 if (System.Web.HttpContext.Current.Request.QueryString["domain"] != null && queryCredentials)
                 {
-                    mailDomain = (string)System.Web.HttpContext.Current.Request.QueryString["domain"];
+                    mailDomain = System.Web.HttpContext.Current.Request.QueryString["domain"];
                 }
-                if ((string)System.Web.HttpContext.Current.Request.QueryString["showfreebusy"] == "1")
+                if (System.Web.HttpContext.Current.Request.QueryString["showfreebusy"] == "1")
                 {
                     showFreeBusyLegend = true;
                 }
                 if (System.Web.HttpContext.Current.Request.QueryString["cache"] != null)
                 {
-                    cacheDuration = int.Parse((string)System.Web.HttpContext.Current.Request.QueryString["cache"]);
+                    cacheDuration = int.Parse(System.Web.HttpContext.Current.Request.QueryString["cache"]);
                 }
             }
             tboxCurDate.Value = theScheduler.SelectedDate.ToShortDateString();
@@ -165,7 +165,7 @@ namespace SyriVex
 
             if (mailboxes.Contains("{uid}"))
             {
-                string uidName = System.Web.HttpContext.Current.User.Identity.Name.ToString();
+                string uidName = System.Web.HttpContext.Current.User.Identity.Name;
                 if (uidName.Contains("\\"))
                     uidName = uidName.Split('\\')[1];
 
@@ -201,7 +201,7 @@ namespace SyriVex
 
             if (mailboxes.Contains("{accountname}"))
             {
-                string theQSAN = (string)System.Web.HttpContext.Current.Request.QueryString["accountname"];
+                string theQSAN = System.Web.HttpContext.Current.Request.QueryString["accountname"];
                 if (!string.IsNullOrEmpty(theQSAN))
                 {
                     if (theQSAN.Contains("\\"))
@@ -536,7 +536,7 @@ namespace SyriVex
             }
             if (HttpContext.Current.Request.QueryString["skin"] != null)
             {
-                string calSkin = (string) HttpContext.Current.Request.QueryString["skin"];
+                string calSkin = HttpContext.Current.Request.QueryString["skin"];
                 calendarSkin = (CalendarSkinEn) Enum.Parse(typeof(CalendarSkinEn), calSkin);
             }
             if (trace == true)
@@ -549,7 +549,7 @@ namespace SyriVex
             int visibleAppointmentsPerDayFinal = _VisibleAppointmentsPerDay;
             if (HttpContext.Current.Request.QueryString["appointmentsperday"] != null)
             {
-                visibleAppointmentsPerDayFinal = int.Parse((string)HttpContext.Current.Request.QueryString["appointmentsperday"]);
+                visibleAppointmentsPerDayFinal = int.Parse(HttpContext.Current.Request.QueryString["appointmentsperday"]);
             }
             theScheduler.MonthView.VisibleAppointmentsPerDay = visibleAppointmentsPerDayFinal;
 
@@ -951,7 +951,7 @@ namespace SyriVex
                                                     bool catMatch = true;
                                                     if (!String.IsNullOrEmpty(theCatFilter))
                                                     {
-                                                        string itemCats = (string)appointment.Categories.ToString();
+                                                        string itemCats = appointment.Categories.ToString();
                                                         if (trace == true)
                                                         {
                                                             DebugLog = DebugLog + "<br>Category=" + itemCats + ":";

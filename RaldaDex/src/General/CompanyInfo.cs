@@ -27,7 +27,7 @@ namespace RaldaDex.General
                 // The full name adds version, culture and public key token to the simple name
                 // returned above.
                 Assembly assemblyName = Assembly.GetExecutingAssembly();
-                return assemblyName.FullName.ToString();
+                return assemblyName.FullName;
             }
         }
         public static List<string> AssemblyDependencyFullName
