@@ -246,7 +246,7 @@ namespace RaldaDex.FarmAdmin
 			}
 			
 			// Compatible SP versions
-			List<string> CurrentInstaAPIled = GetSharePointProduct();
+			List<string> CurrentInstalled = GetSharePointProduct();
 			
 			//2010 compatibility
 			if (ProductVersionLong == 2010)
@@ -254,7 +254,7 @@ namespace RaldaDex.FarmAdmin
 				switch (minimumRequiredEdition)
 				{
 					case BaseEdition.Foundation:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointFoundation2010.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointFoundation2010.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
 							IsCompatible = true;
@@ -263,10 +263,10 @@ namespace RaldaDex.FarmAdmin
 					// Standard is also met by Enterprise editions, and trial editions count as
 					// full editions.
 					case BaseEdition.Standard:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2010Standard.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2010StandardTrial.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointServer2010Standard.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2010StandardTrial.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
 							IsCompatible = true;
@@ -274,8 +274,8 @@ namespace RaldaDex.FarmAdmin
 						break;
 					// Enterprise accepts only the Enterprise edition or its trial.
 					case BaseEdition.Enterprise:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointServer2010Enterprise.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2010EnterpriseTrial.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
 							IsCompatible = true;
@@ -291,7 +291,7 @@ namespace RaldaDex.FarmAdmin
 					// Foundation is met only by the Foundation product itself; a Server edition
 					// alone does not satisfy it.
 					case BaseEdition.Foundation:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointFoundation2013.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointFoundation2013.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Foundation.ToString() + ProductVersionLong);
 							IsCompatible = true;
@@ -299,18 +299,18 @@ namespace RaldaDex.FarmAdmin
 						break;
 					// Same rule as for 2010: Standard is also met by Enterprise and by the trials.
 					case BaseEdition.Standard:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2013Standard.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2013StandardTrial.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointServer2013Standard.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2013StandardTrial.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Standard.ToString() + ProductVersionLong);
 							IsCompatible = true;
 						}
 						break;
 					case BaseEdition.Enterprise:
-						if (CurrentInstaAPIled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
-							CurrentInstaAPIled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
+						if (CurrentInstalled.Contains(Editions.SharePointServer2013Enterprise.ToString()) ||
+							CurrentInstalled.Contains(Editions.SharePointServer2013EnterpriseTrial.ToString()))
 						{
 							DiagnosticsLogService.WriteInfo("Edition Compatibility met", BaseEdition.Enterprise.ToString() + ProductVersionLong);
 							IsCompatible = true;
