@@ -62,7 +62,7 @@ namespace SyriVex
         int TelerikApptBorderWidth = 1;
         string mailboxes = "";
         char[] delimiterChars = { ';', ',' };
-        char[] delimiterChars2 = { ':', '|' };
+        char[] partDelimiterChars = { ':', '|' };
         string aeTrace = "";
         string cssStyle = "";
         string javaScript = "";
@@ -242,21 +242,21 @@ namespace SyriVex
                     }
 
                     appointment.Attributes.Add("Subject", subj);
-                    string subj2 = subj;
+                    string displaySubject = subj;
 
                     if (Context != "PF" && !showPrivate && privateAppt)
-                        subj2 = " (private)";
+                        displaySubject = " (private)";
 
                     if (!showSubject)
-                        subj2 = "";
+                        displaySubject = "";
 
                     if (!String.IsNullOrEmpty(showSubjects))
                     {
                         int ix = MailFolderName.IndexOf("@");
-                        String sM = ix >= 0 ? MailFolderName.Substring(0, ix) : MailFolderName;
-                        if (!showSubjects.Contains(sM))
-                            subj2 = "";
-                        if (trace) DebugLog += "<li>showSubjects:" + sM + "=" + subj2;
+                        String mailboxName = ix >= 0 ? MailFolderName.Substring(0, ix) : MailFolderName;
+                        if (!showSubjects.Contains(mailboxName))
+                            displaySubject = "";
+                        if (trace) DebugLog += "<li>showSubjects:" + mailboxName + "=" + displaySubject;
                     }
 
                     step = Context + ": Get Location";
@@ -305,7 +305,7 @@ namespace SyriVex
                     {
                         if (item.IsRecurring)
                         {
-                            subj2 = "[[recurring]]" + subj2;
+                            displaySubject = "[[recurring]]" + displaySubject;
                             appointment.Attributes.Add("IsRecurring", "y");
                         }
                         else
@@ -323,21 +323,21 @@ namespace SyriVex
                         appointment.End.Hour == 0 && appointment.End.Minute == 0);
 
                     if (useLineBreaks)
-                        subj2 = "¦" + subj2;
+                        displaySubject = "¦" + displaySubject;
 
                     if (showLocation && !String.IsNullOrEmpty(loca))
                     {
                         if (useLineBreaks)
-                            subj2 = subj2 + "¦" + loca;
+                            displaySubject = displaySubject + "¦" + loca;
                         else
-                            subj2 = subj2 + " (" + loca + ")";
+                            displaySubject = displaySubject + " (" + loca + ")";
                     }
                     if (showOrganizer && !String.IsNullOrEmpty(orgName))
-                        subj2 = subj2 + "¦" + orgName;
+                        displaySubject = displaySubject + "¦" + orgName;
 
                     if (theScheduler.SelectedView != SchedulerViewType.TimelineView)
                         appointment.Subject = (allDayEvent || _SuppressStartTime ? "" : String.Format("{0:t} ", itemStart)) +
-                                              (allDayEvent || _SuppressEndTime ? "" : String.Format("{0:t} ", itemEnd)) + subj2;
+                                              (allDayEvent || _SuppressEndTime ? "" : String.Format("{0:t} ", itemEnd)) + displaySubject;
                     else
                     {
                         appointment.Subject = "";

@@ -482,14 +482,14 @@ namespace SyriVex
         }
         else
         {
-              Views vv = _DefaultView;
+              Views selectedView = _DefaultView;
               if (HttpContext.Current.Request.QueryString["view"] != null)
               {
-                   string vvv = HttpContext.Current.Request.QueryString["view"];
-                   vvv= Char.ToUpper(vvv[0]) + vvv.Substring(1).ToLower();
-                   vv = (Views)Enum.Parse(typeof(Views), vvv);
+                   string viewName = HttpContext.Current.Request.QueryString["view"];
+                   viewName= Char.ToUpper(viewName[0]) + viewName.Substring(1).ToLower();
+                   selectedView = (Views)Enum.Parse(typeof(Views), viewName);
               }
-               switch (vv) {
+               switch (selectedView) {
                    case Views.Month:
                        theScheduler.SelectedView = SchedulerViewType.MonthView;
                        break;

@@ -179,42 +179,42 @@ namespace SyriVex
 
             if (mailboxes.Contains("{usermail}"))
             {
-                string oDisplayname = Microsoft.SharePoint.SPContext.Current.Web.CurrentUser.Email;
+                string userMailName = Microsoft.SharePoint.SPContext.Current.Web.CurrentUser.Email;
                 if (trace == true)
                 {
-                    DebugLog = DebugLog + "<li>Usermail1=" + oDisplayname;
+                    DebugLog = DebugLog + "<li>Usermail1=" + userMailName;
                 }
 
-                int pos = oDisplayname.IndexOf("@");
+                int pos = userMailName.IndexOf("@");
                 if (pos > 0)
                 {
-                    oDisplayname = oDisplayname.Substring(0, pos);
+                    userMailName = userMailName.Substring(0, pos);
                 }
 
                 if (trace == true)
                 {
-                    DebugLog = DebugLog + "<li>Usermail2=" + oDisplayname;
+                    DebugLog = DebugLog + "<li>Usermail2=" + userMailName;
                 }
 
-                mailboxes = mailboxes.Replace("{usermail}", oDisplayname);
+                mailboxes = mailboxes.Replace("{usermail}", userMailName);
             }
 
             if (mailboxes.Contains("{accountname}"))
             {
-                string theQSAN = System.Web.HttpContext.Current.Request.QueryString["accountname"];
-                if (!string.IsNullOrEmpty(theQSAN))
+                string accountName = System.Web.HttpContext.Current.Request.QueryString["accountname"];
+                if (!string.IsNullOrEmpty(accountName))
                 {
-                    if (theQSAN.Contains("\\"))
+                    if (accountName.Contains("\\"))
                     {
-                        theQSAN = theQSAN.Split('\\')[1];
+                        accountName = accountName.Split('\\')[1];
 
                         if (trace == true)
                         {
-                            DebugLog = DebugLog + "<li>Accountname=" + theQSAN;
+                            DebugLog = DebugLog + "<li>Accountname=" + accountName;
                         }
                     }
                 }
-                mailboxes = mailboxes.Replace("{accountname}", theQSAN);
+                mailboxes = mailboxes.Replace("{accountname}", accountName);
             }
 
             if (mailboxes.Contains("{siteowner}"))
@@ -413,20 +413,20 @@ namespace SyriVex
                     {
                         // get users from Sharepoint user groups
                         SPGroup spGroup = web.Groups[groupName];
-                        foreach (SPUser user2 in spGroup.Users)
+                        foreach (SPUser user in spGroup.Users)
                         {
                             if (trace == true)
                             {
-                                DebugLog = DebugLog + "<li>" + user2.Name + "|" + user2.LoginName + "|" + user2.Email;
+                                DebugLog = DebugLog + "<li>" + user.Name + "|" + user.LoginName + "|" + user.Email;
                             }
 
-                            if (user2.Email != null && user2.Email != "" )
+                            if (user.Email != null && user.Email != "" )
                             {
-                                int pos = user2.Email.IndexOf("@");
+                                int pos = user.Email.IndexOf("@");
                                 if (pos > 0)
                                 {
                                     if (mailboxes != "") mailboxes = mailboxes + ";";
-                                    mailboxes = mailboxes + user2.Email.Remove(pos) + "|" + user2.Name;
+                                    mailboxes = mailboxes + user.Email.Remove(pos) + "|" + user.Name;
                                 }
                                 
                             }
@@ -459,7 +459,7 @@ namespace SyriVex
                 folderColors[i] = "";
                 foldersFriendlyNames[i] = "";
                 hasCategory = false;
-                string[] subitems = folders[i].Split(delimiterChars2);
+                string[] subitems = folders[i].Split(partDelimiterChars);
                 if (folders[i].Contains(":") == true)
                 {
                     hasCategory = true;
@@ -493,7 +493,7 @@ namespace SyriVex
                 userColors[i] = "";
                 mailboxesFriendlyNames[i] = "";
                 hasCategory = false;
-                string[] subitems = users[i].Split(delimiterChars2);
+                string[] subitems = users[i].Split(partDelimiterChars);
                 if (users[i].Contains(":") == true)
                 {
                     hasCategory = true;
@@ -889,7 +889,7 @@ namespace SyriVex
                                     DebugLog = DebugLog + "<li>MB: Start Mailboxes full single access.<br>";
                                 }
                                 
-                                string refreshValue = "";
+                                string mailboxCacheKey = "";
                                 string[] catFilter = theCatFilter.Split(';');
 
                                 for (int i = 0; i < attendees.Count; i++)
@@ -899,11 +899,11 @@ namespace SyriVex
                                         DebugLog = DebugLog + "<hr><strong>Mailbox: " + attendees[i].SmtpAddress + "</strong>";
                                     }
 
-                                    refreshValue = "AECalendarAppts" + this.Title + attendees[i].SmtpAddress + minDate.ToShortDateString() + maxDate.ToShortDateString();
+                                    mailboxCacheKey = "AECalendarAppts" + this.Title + attendees[i].SmtpAddress + minDate.ToShortDateString() + maxDate.ToShortDateString();
                                     EvalSuccess[i] = true;
 
                                     List<Item> theItems = new List<Item>();
-                                    if (System.Web.HttpContext.Current.Cache[refreshValue] == null || cacheDuration == 0 || DidDelete == true || DidUpdate == true || DidAppointmentClick == true)
+                                    if (System.Web.HttpContext.Current.Cache[mailboxCacheKey] == null || cacheDuration == 0 || DidDelete == true || DidUpdate == true || DidAppointmentClick == true)
                                     {
                                         // fetch from service
                                         try
@@ -1018,19 +1018,19 @@ namespace SyriVex
 
                                                     myService.LoadPropertiesForItems(theItems, properties);
 
-                                                    PrepareAppointments("MB", theItems, userColors[i], refreshValue, attendees[i].SmtpAddress);
+                                                    PrepareAppointments("MB", theItems, userColors[i], mailboxCacheKey, attendees[i].SmtpAddress);
                                                 }
                                             }
                                             
                                             if (cacheDuration > 0)
                                             {
-                                                currentMethod = "MB: Add Items to Cache " + refreshValue;
+                                                currentMethod = "MB: Add Items to Cache " + mailboxCacheKey;
                                                 if (trace == true)
                                                 {
-                                                    DebugLog = DebugLog + "<li>Adding MB appointments to Cache " + refreshValue + ";count=" + theItems.Count + "<br>";
+                                                    DebugLog = DebugLog + "<li>Adding MB appointments to Cache " + mailboxCacheKey + ";count=" + theItems.Count + "<br>";
                                                 }
                                                 System.Web.HttpContext.Current.Cache.Insert(
-                                                    refreshValue,
+                                                    mailboxCacheKey,
                                                     theItems,
                                                     null,
                                                     DateTime.Now.AddMinutes(cacheDuration),
@@ -1039,14 +1039,14 @@ namespace SyriVex
                                             }
                                             else
                                             {
-                                                if (System.Web.HttpContext.Current.Cache[refreshValue] != null)
+                                                if (System.Web.HttpContext.Current.Cache[mailboxCacheKey] != null)
                                                 {
-                                                    currentMethod = "MB: Remove Cache " + refreshValue;
+                                                    currentMethod = "MB: Remove Cache " + mailboxCacheKey;
                                                     if (trace == true)
                                                     {
                                                         DebugLog = DebugLog + "<li>" + currentMethod + "<br>";
                                                     }
-                                                    System.Web.HttpContext.Current.Cache.Remove(refreshValue);
+                                                    System.Web.HttpContext.Current.Cache.Remove(mailboxCacheKey);
                                                 }
                                             }
 
@@ -1070,12 +1070,12 @@ namespace SyriVex
 
                                     }
                                         // fetch from cache
-                                    theItems = (List<Item>)System.Web.HttpContext.Current.Cache[refreshValue];
+                                    theItems = (List<Item>)System.Web.HttpContext.Current.Cache[mailboxCacheKey];
                                     if (trace == true)
                                     {
-                                        DebugLog = DebugLog + "<li>fetched MB Appointments from Cache " + refreshValue + ";count=" + theItems.Count;
+                                        DebugLog = DebugLog + "<li>fetched MB Appointments from Cache " + mailboxCacheKey + ";count=" + theItems.Count;
                                     }
-                                    PrepareAppointments("MB", theItems, userColors[i], refreshValue, attendees[i].SmtpAddress);
+                                    PrepareAppointments("MB", theItems, userColors[i], mailboxCacheKey, attendees[i].SmtpAddress);
                                 }
                                 
                                 if (Licensed < 4 || trace )
@@ -1182,7 +1182,7 @@ namespace SyriVex
                                                             DebugLog = DebugLog + "<hr>";
                                                         }
 
-                                                        bool theFilter = false;
+                                                        bool filteredOut = false;
                                                         if (!string.IsNullOrEmpty(_SubjectFilter))
                                                         {
                                                             try
@@ -1195,7 +1195,7 @@ namespace SyriVex
                                                                         checkFilter = checkFilter + " (private)";
                                                                     }
 
-                                                                    theFilter = !FilterMatch(checkFilter);
+                                                                    filteredOut = !FilterMatch(checkFilter);
                                                                 }
                                                             }
                                                             catch (Exception exc)
@@ -1207,7 +1207,7 @@ namespace SyriVex
                                                             }
                                                         }
 
-                                                        if (theFilter == false)
+                                                        if (filteredOut == false)
                                                         {
                                                             DateTime calEntryStartTime = calendarEntry.StartTime;
 
@@ -1589,49 +1589,49 @@ namespace SyriVex
             {
                 try
                 {
-                    string tmpStr = "";
+                    string csvRows = "";
                     foreach (SPCalendarItem calExportItem in calExportItems) {
 
-                        string tmpStr2 = "";
-                        string tmpData = calExportItem.DisplayFormUrl;
-                        int pos = tmpData.IndexOf("@");
+                        string csvRow = "";
+                        string calendarName = calExportItem.DisplayFormUrl;
+                        int pos = calendarName.IndexOf("@");
                         if (pos > 0)
                         {
-                            tmpData = tmpData.Substring(0, pos);
+                            calendarName = calendarName.Substring(0, pos);
                         }
-                        tmpStr2 = tmpStr2 + tmpData + _CSVSeparator;
-                        tmpStr2 = tmpStr2 + calExportItem.StartDate + _CSVSeparator;
-                        tmpStr2 = tmpStr2 + calExportItem.EndDate + _CSVSeparator;
-                        tmpStr2 = tmpStr2 + calExportItem.Title.Replace(_CSVSeparator, "") + _CSVSeparator;
+                        csvRow = csvRow + calendarName + _CSVSeparator;
+                        csvRow = csvRow + calExportItem.StartDate + _CSVSeparator;
+                        csvRow = csvRow + calExportItem.EndDate + _CSVSeparator;
+                        csvRow = csvRow + calExportItem.Title.Replace(_CSVSeparator, "") + _CSVSeparator;
                         if (calExportItem.Location != null)
                         {
-                            tmpStr2 = tmpStr2 + calExportItem.Location.Replace(_CSVSeparator, "") +  _CSVSeparator;
+                            csvRow = csvRow + calExportItem.Location.Replace(_CSVSeparator, "") +  _CSVSeparator;
                         }
                         else
                         {
-                            tmpStr2 = tmpStr2 + _CSVSeparator;
+                            csvRow = csvRow + _CSVSeparator;
                         }
 
                         if (calExportItem.WorkSpaceLink != null)
                         {
                             string strWorkSpaceLink = calExportItem.WorkSpaceLink.Replace(_CSVSeparator, "");
                             strWorkSpaceLink = strWorkSpaceLink.Replace("%20", " ");
-                            tmpStr2 = tmpStr2 + strWorkSpaceLink + _CSVSeparator;
+                            csvRow = csvRow + strWorkSpaceLink + _CSVSeparator;
                         }
                         else
                         {
-                            tmpStr2 = tmpStr2 + _CSVSeparator;
+                            csvRow = csvRow + _CSVSeparator;
                         }
                         if (calExportItem.Direction != null)
                         {
                             string strDirection = calExportItem.Direction.Replace(_CSVSeparator, "");
                             strDirection = strDirection.Replace(Environment.NewLine, ", ");
                             strDirection = Regex.Replace(strDirection, @"\r\n?|\n", ", ");
-                            tmpStr2 = tmpStr2 + "\"" + strDirection + "\"" + _CSVSeparator;
+                            csvRow = csvRow + "\"" + strDirection + "\"" + _CSVSeparator;
                         }
                         else
                         {
-                            tmpStr2 = tmpStr2 + _CSVSeparator;
+                            csvRow = csvRow + _CSVSeparator;
                         }
                         if (calExportItem.Description != null)
                         {
@@ -1642,16 +1642,16 @@ namespace SyriVex
                             {
                                 strDescr = Regex.Replace(strDescr, "<[^>]*>", string.Empty);
                             }
-                            tmpStr2 = tmpStr2 + strDescr;
+                            csvRow = csvRow + strDescr;
                         }
                        
 
 
                         if (trace == true)
                         {
-                            DebugLog = DebugLog + "<li>exporting:" + tmpStr2;
+                            DebugLog = DebugLog + "<li>exporting:" + csvRow;
                         }
-                        tmpStr = tmpStr + tmpStr2 + "\r\n";
+                        csvRows = csvRows + csvRow + "\r\n";
                     }
 
                     this.Context.Response.ClearContent();
@@ -1670,7 +1670,7 @@ namespace SyriVex
                     this.Context.Response.Write("Attendees" + _CSVSeparator);
                     this.Context.Response.Write("Body");
                     this.Context.Response.Write("\n");
-                    this.Context.Response.Write(tmpStr);
+                    this.Context.Response.Write(csvRows);
                     
                     this.Context.Response.End();
                 }

@@ -51,7 +51,7 @@ namespace SyriVex
                     {
                         DebugLog += "<li>Local Time Zone";
                     }
-                    myService2 = new ExchangeService(ExchVersion);
+                    publicFolderService = new ExchangeService(ExchVersion);
                 }
                 else
                 {
@@ -59,7 +59,7 @@ namespace SyriVex
                     {
                         DebugLog += "<li>Time Zone ID=" + TimeZoneID;
                     }
-                    myService2 = new ExchangeService(ExchVersion, TimeZoneInfo.FindSystemTimeZoneById(TimeZoneID));
+                    publicFolderService = new ExchangeService(ExchVersion, TimeZoneInfo.FindSystemTimeZoneById(TimeZoneID));
                 }
 
                 string ExchEWSLoginName = ExchLoginName;
@@ -73,7 +73,7 @@ namespace SyriVex
                         DebugLog += "<li>Login:" + ExchEWSDomain + "|" + ExchEWSLoginName;
                     }
                 }
-                myService2.Credentials = new NetworkCredential(ExchEWSLoginName, ExchLoginPW, ExchEWSDomain);
+                publicFolderService.Credentials = new NetworkCredential(ExchEWSLoginName, ExchLoginPW, ExchEWSDomain);
 
                 //
                 // update ExchWebServiceURL if required
@@ -110,21 +110,21 @@ namespace SyriVex
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     ServicePointManager.ServerCertificateValidationCallback = AcceptAnyCertificate;
                 }
-                myService2.Url = new Uri(ExchWebServiceURL);
+                publicFolderService.Url = new Uri(ExchWebServiceURL);
 
                 //
                 // does cache exist for the ExchPubFPath
                 //
                 Stage = "Folder Cache";
-                string cacheName5 = "AECalendar" + ExchPubFPath;
-                FolderId myPublicFolderId = (FolderId)System.Web.HttpContext.Current.Cache[cacheName5];
+                string folderCacheKey = "AECalendar" + ExchPubFPath;
+                FolderId myPublicFolderId = (FolderId)System.Web.HttpContext.Current.Cache[folderCacheKey];
                 if (myPublicFolderId == null || cacheDuration == 0)
                 {
                     //
                     // Folder Stuffs
                     //
                     Stage = "Public Folder Bind 1:" + ExchWebServiceURL;
-                    var publicfolder = Folder.Bind(myService2, WellKnownFolderName.PublicFoldersRoot);
+                    var publicfolder = Folder.Bind(publicFolderService, WellKnownFolderName.PublicFoldersRoot);
 
                     Stage = "Public Folder Bind 2";
                     string fullpath = ExchPubFPath;
@@ -138,7 +138,7 @@ namespace SyriVex
                         DName = FolderName;
                         DName = DName.Replace("~", "/");
 
-                        myPublicFolderId = FindPublicFolder(myService2, myPublicFolderId, DName);
+                        myPublicFolderId = FindPublicFolder(publicFolderService, myPublicFolderId, DName);
 
                         if (myPublicFolderId == null)
                         {
@@ -149,7 +149,7 @@ namespace SyriVex
                     }
 
                     Stage = "Folder Bind";
-                    var PFolder = Folder.Bind(myService2, myPublicFolderId);
+                    var PFolder = Folder.Bind(publicFolderService, myPublicFolderId);
                     if (string.Compare(PFolder.FolderClass, "IPF.Appointment", StringComparison.Ordinal) != 0)
                     {
                         Errors = string.Format("ERROR: Public folder {0} is not a Calendar", fullpath);
@@ -161,12 +161,12 @@ namespace SyriVex
                     //
                     if (cacheDuration > 0)
                     {
-                        Stage = "Add PFID to cache " + cacheName5;
+                        Stage = "Add PFID to cache " + folderCacheKey;
                         if (trace)
                         {
-                            DebugLog += "<li>Adding PFID " + myPublicFolderId + " to Cache " + cacheName5;
+                            DebugLog += "<li>Adding PFID " + myPublicFolderId + " to Cache " + folderCacheKey;
                         }
-                        System.Web.HttpContext.Current.Cache.Insert(cacheName5,
+                        System.Web.HttpContext.Current.Cache.Insert(folderCacheKey,
                                                                     myPublicFolderId,
                                                                     null,
                                                                     DateTime.Now.AddMinutes(cacheDuration),
@@ -174,14 +174,14 @@ namespace SyriVex
                     }
                     else
                     {
-                        if (System.Web.HttpContext.Current.Cache[cacheName5] != null)
+                        if (System.Web.HttpContext.Current.Cache[folderCacheKey] != null)
                         {
-                            Stage = "PFID: Remove Cache " + cacheName5;
+                            Stage = "PFID: Remove Cache " + folderCacheKey;
                             if (trace)
                             {
                                 DebugLog += "<li>" + Stage + "<br>";
                             }
-                            System.Web.HttpContext.Current.Cache.Remove(cacheName5);
+                            System.Web.HttpContext.Current.Cache.Remove(folderCacheKey);
                         }
                     }
 
@@ -190,7 +190,7 @@ namespace SyriVex
                 {
                     if (trace)
                     {
-                        DebugLog += "<li>Fetching PFID " + myPublicFolderId + " from Cache: " + cacheName5;
+                        DebugLog += "<li>Fetching PFID " + myPublicFolderId + " from Cache: " + folderCacheKey;
                     }
                 }
 
@@ -198,9 +198,9 @@ namespace SyriVex
                 // does cache exist for the folder's appointments in range
                 //
                 Stage = "Appointment Cache";
-                string cacheName7 = "AECalendarAppts" + ExchPubFPath + TimeSlotStart.ToShortDateString() + TimeSlotEnd.ToShortDateString();
+                string appointmentsCacheKey = "AECalendarAppts" + ExchPubFPath + TimeSlotStart.ToShortDateString() + TimeSlotEnd.ToShortDateString();
                 List<Item> itemsList = new List<Item>();
-                if (System.Web.HttpContext.Current.Cache[cacheName7] == null ||
+                if (System.Web.HttpContext.Current.Cache[appointmentsCacheKey] == null ||
                     cacheDuration == 0 ||
                     DidDelete ||
                     DidUpdate ||
@@ -212,25 +212,25 @@ namespace SyriVex
                     Stage = "CalendarFolder Bind";
 
 
-                    CalendarFolder CalendarPublicFolder = CalendarFolder.Bind(myService2, myPublicFolderId, PropertySet.FirstClassProperties);
+                    CalendarFolder CalendarPublicFolder = CalendarFolder.Bind(publicFolderService, myPublicFolderId, PropertySet.FirstClassProperties);
 
                     Stage = "Find Appointments";
-                    FindItemsResults<Appointment> PfindResults1 = CalendarPublicFolder.FindAppointments(
+                    FindItemsResults<Appointment> findResults = CalendarPublicFolder.FindAppointments(
                         new CalendarView(TimeSlotStart, TimeSlotEnd));
 
                     if (trace)
                     {
-                        DebugLog += "<li>Found " + PfindResults1.Count() + " Appointments<br>";
+                        DebugLog += "<li>Found " + findResults.Count() + " Appointments<br>";
                     }
 
-                    if (PfindResults1.Count() > 0)
+                    if (findResults.Count() > 0)
                     {
                         //
                         // Add Appointment items to Items List
                         //
                         Stage = "Add Appointments to Items List";
                         int PItemCount = 0;
-                        foreach (Appointment ap in PfindResults1)
+                        foreach (Appointment ap in findResults)
                         {
                             if (FilterMatch(ap.Subject))
                             {
@@ -271,7 +271,7 @@ namespace SyriVex
                             }
 
                             Stage = "PF: Load Properties For Appointments Items";
-                            myService2.LoadPropertiesForItems(itemsList, props);
+                            publicFolderService.LoadPropertiesForItems(itemsList, props);
                             Stage = "PF: Cache";
                         }
                     }
@@ -282,12 +282,12 @@ namespace SyriVex
                     //
                     if (cacheDuration > 0)
                     {
-                        Stage = "PF: Add Appointments to Cache " + cacheName7;
+                        Stage = "PF: Add Appointments to Cache " + appointmentsCacheKey;
                         if (trace)
                         {
-                            DebugLog += "<li>Adding PF appointments to Cache " + cacheName7 + ";count=" + itemsList.Count + "<br>";
+                            DebugLog += "<li>Adding PF appointments to Cache " + appointmentsCacheKey + ";count=" + itemsList.Count + "<br>";
                         }
-                        System.Web.HttpContext.Current.Cache.Insert(cacheName7,
+                        System.Web.HttpContext.Current.Cache.Insert(appointmentsCacheKey,
                                                                     itemsList,
                                                                     null,
                                                                     DateTime.Now.AddMinutes(cacheDuration),
@@ -295,24 +295,24 @@ namespace SyriVex
                     }
                     else
                     {
-                        if (System.Web.HttpContext.Current.Cache[cacheName7] != null)
+                        if (System.Web.HttpContext.Current.Cache[appointmentsCacheKey] != null)
                         {
-                            Stage = "PF: Remove Cache " + cacheName7;
+                            Stage = "PF: Remove Cache " + appointmentsCacheKey;
                             if (trace)
                             {
                                 DebugLog += "<li>" + Stage + "<br>";
                             }
-                            System.Web.HttpContext.Current.Cache.Remove(cacheName7);
+                            System.Web.HttpContext.Current.Cache.Remove(appointmentsCacheKey);
                         }
                     }
 
                 }
                 else                                                                  // there's a cache, fetch appointments from it
                 {
-                    itemsList = (List<Item>)System.Web.HttpContext.Current.Cache[cacheName7];
+                    itemsList = (List<Item>)System.Web.HttpContext.Current.Cache[appointmentsCacheKey];
                     if (trace)
                     {
-                        DebugLog += "<li>Fetched PF Appointments from Cache " + cacheName7 + ";count=" + itemsList.Count + "<br>";
+                        DebugLog += "<li>Fetched PF Appointments from Cache " + appointmentsCacheKey + ";count=" + itemsList.Count + "<br>";
                     }
                 }
 
@@ -320,7 +320,7 @@ namespace SyriVex
                 // Loop Items
                 //
                 Stage = "PF: Loop Calendar Items";
-                PrepareAppointments("PF", itemsList, folderColor, cacheName7, ExchPubFPath);
+                PrepareAppointments("PF", itemsList, folderColor, appointmentsCacheKey, ExchPubFPath);
 
             }
             catch (Exception Ex)

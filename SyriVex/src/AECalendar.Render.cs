@@ -330,12 +330,12 @@ namespace SyriVex
 			// take the definition whose content contains the placeholder
 			int pos = -1;
 			string s = "";
-			foreach (string ttte in ToolTipElements)
+			foreach (string toolTipElement in ToolTipElements)
 			{
-				pos = ttte.IndexOf(":");
-				if ((pos > -1) && (ttte.Length > pos + 1)) // separator found and not in last position
+				pos = toolTipElement.IndexOf(":");
+				if ((pos > -1) && (toolTipElement.Length > pos + 1)) // separator found and not in last position
 				{
-					s = ttte.Substring(pos + 1);
+					s = toolTipElement.Substring(pos + 1);
 					for (int j = 0; j < (int)ToolTipIx.Count; j++)
 					{
 						if (s.IndexOf(ToolTipPlaceHolders[j],
@@ -343,7 +343,7 @@ namespace SyriVex
 						{
 							SuppressProps[j] = false;
 							if (pos > -1) ToolTipLabels[j] = "\n" +
-								ttte.Substring(0, pos + 1) + "\n";
+								toolTipElement.Substring(0, pos + 1) + "\n";
 							ToolTipContTempls[j] = s;
 						}
 					}

@@ -620,7 +620,7 @@ namespace SyriVex
         private ScriptManager scriptManager;
 
         private string[] ToolTipElements;
-        private ExchangeService myService, myService2;
+        private ExchangeService myService, publicFolderService;
         bool DidUpdate = false, DidDelete = false;
         int SPVersion = 0;
         bool DidAppointmentClick = false;
