@@ -432,7 +432,6 @@ namespace SyriVex
         
 
         theScheduler.NavigationCommand += new Telerik.Web.UI.SchedulerNavigationCommandEventHandler(NavigationCommandHandler);
-        DateTime seldate = theScheduler.SelectedDate;
         if (trace)
             this.DebugLog += "<li>Telerik selected date=" + theScheduler.SelectedDate.ToString();
 

@@ -220,7 +220,6 @@ namespace SyriVex
             if (mailboxes.Contains("{siteowner}"))
             {
                 SPSite theSite = Microsoft.SharePoint.SPContext.Current.Site;
-                SPWeb web = Microsoft.SharePoint.SPContext.Current.Web;
                 if (trace == true)
                 {
                     DebugLog = DebugLog + "<li>Site Owner=" + theSite.Owner;

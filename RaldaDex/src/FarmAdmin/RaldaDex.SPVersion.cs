@@ -172,10 +172,7 @@ namespace RaldaDex.FarmAdmin
 		{
 			get
 			{
-				string SPVersion = string.Empty;
-				SPFarm LocalFarm = SPFarm.Local;
-				SPVersion = Convert.ToString(LocalFarm.BuildVersion);
-				return SPVersion;
+				return Convert.ToString(SPFarm.Local.BuildVersion);
 			}
 		}
 
